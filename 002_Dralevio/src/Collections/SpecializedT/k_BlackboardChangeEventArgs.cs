@@ -1,0 +1,28 @@
+using System;
+using Dralevio.Common;
+
+namespace Dralevio.Collections.SpecializedT {
+	/// <summary>
+	/// Holds the arguments of one change. Add carries no old item and removals carry no new item.
+	/// </summary>
+	public class k_BlackboardChangeEventArgs {
+		public k_BlackboardChangeEventArgs(e_BlackboardChangeType ae_ChangeType, string as_Key, r_Expirable? ar_OldItem, r_Expirable? ar_NewItem) {
+			Type = ae_ChangeType;
+			Key = as_Key;
+			OldItem = ar_OldItem;
+			NewItem = ar_NewItem;
+		}
+
+
+		public e_BlackboardChangeType Type { get; private set; }
+
+
+		public string Key { get; private set; }
+
+
+		public r_Expirable? OldItem { get; private set; }
+
+
+		public r_Expirable? NewItem { get; private set; }
+	}
+}

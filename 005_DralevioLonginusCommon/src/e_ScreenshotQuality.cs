@@ -1,0 +1,16 @@
+using System;
+
+namespace Dralevio.Longinus.Common
+{
+  [Serializable]
+  public enum e_ScreenshotQuality
+  {
+    /// <summary>
+    /// These numbers are used as image quality percentages.
+    /// </summary>
+    Low = 10,
+    Normal = 25,
+    High = 50,
+    Losless = 100
+  };
+}

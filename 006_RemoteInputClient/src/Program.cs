@@ -1,0 +1,1 @@
+namespace RemoteInput.Client { static class Program { static void Main() { } } }

@@ -218,7 +218,7 @@ namespace Dralevio.Longinus.Common.ContentManagement {
 
 
         public long CalculateContentLength(long al_StreamLength) {
-            long ll_NeededBytes = 0;
+            long ll_NeededBytes = 4; //The end mark
 
 
             for (int li_Index1 = 0; li_Index1 < mk_BlockMap.Length - 1; li_Index1++) {
@@ -252,7 +252,7 @@ namespace Dralevio.Longinus.Common.ContentManagement {
                 return BitConverter.GetBytes(mi_BlockIndex);
             }
 
-            byte[] lk_RetDat = new byte[Math.Min(ll_RemBlockBytes == ml_BlockSize ? ll_RemBlockBytes + 4 : ll_RemBlockBytes,
+            byte[] lk_RetDat = new byte[Math.Min(ll_RemBlockBytes == CurrentBlockSize ? ll_RemBlockBytes + 4 : ll_RemBlockBytes,
                 al_MaxChunkSize)];
             int li_BytesToRead = lk_RetDat.Length;
             int li_OffSet = 0;

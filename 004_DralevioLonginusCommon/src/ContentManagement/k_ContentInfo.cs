@@ -13,18 +13,18 @@ namespace Dralevio.Longinus.Common.ContentManagement
 	{
 		/// <summary>
 		/// Byte lengths of stored checksums; CreateHashAlgorithm below only builds the SHA types,
-		/// so Crc and DiskProtectionChecksum sizes serve stored data only.
+		/// so Crc and Adler32 sizes serve stored data only.
 		/// </summary>
 		public static int ChecksumSizeBytes(e_ChecksumType ae_ChecksumType)
 		{
 			switch (ae_ChecksumType)
 			{
-				case e_ChecksumType.None:					return 0;
+				case e_ChecksumType.NoChecksum:				return 0;
 				case e_ChecksumType.Crc:					return 4;
-				case e_ChecksumType.DiskProtectionChecksum:	return 4;
-				case e_ChecksumType.Sha1:					return 20;
-				case e_ChecksumType.Sha256:					return 32;
-				case e_ChecksumType.Sha512:					return 64;
+				case e_ChecksumType.Adler32:				return 4;
+				case e_ChecksumType.SHA1:					return 20;
+				case e_ChecksumType.SHA256:					return 32;
+				case e_ChecksumType.SHA512:					return 64;
 			}
 			throw new ArgumentException("Unknown checksum type.", "ae_ChecksumType");
 		}
@@ -33,9 +33,9 @@ namespace Dralevio.Longinus.Common.ContentManagement
 		{
 			switch (ae_ChecksumType)
 			{
-				case e_ChecksumType.Sha1:		return new SHA1Managed();
-				case e_ChecksumType.Sha256:		return new SHA256Managed();
-				case e_ChecksumType.Sha512:		return new SHA512Managed();
+				case e_ChecksumType.SHA1:		return new SHA1Managed();
+				case e_ChecksumType.SHA256:		return new SHA256Managed();
+				case e_ChecksumType.SHA512:		return new SHA512Managed();
 			}
 			throw new ArgumentException("Unknown checksum type.", "ae_ChecksumType");
 		}
@@ -141,8 +141,8 @@ namespace Dralevio.Longinus.Common.ContentManagement
 			ms_Ri = as_Ri;
 			
 			mui_BlockSize = aui_BlockSize;
-			me_BlockChecksumType = e_ChecksumType.Sha256;
-			me_ChecksumType = e_ChecksumType.Sha512;
+			me_BlockChecksumType = e_ChecksumType.SHA256;
+			me_ChecksumType = e_ChecksumType.SHA512;
 			// The file is opened before ms_FilePath is set, so a missing file throws and leaves
 			// the object unusable.
 			using (FileStream lk_File = File.OpenRead(as_FilePath))
@@ -330,7 +330,7 @@ namespace Dralevio.Longinus.Common.ContentManagement
 				{
 					long ll_Length = mui_BlockSize;
 					if (i == li_BlockCount-1)
-						ll_Length = ml_Size - i*mui_BlockSize;
+						ll_Length = lk_File.Length - i*mui_BlockSize;
 					byte[] lk_Checksum = CalculateChecksum(lk_File, lk_Sha, i*mui_BlockSize, ll_Length);
 					if (ArrayPartsEquals(lk_Checksum, mk_BlockChecksums, i*li_ChecksumSize))
 						mk_CompletedBlocks.Set(i, true);
@@ -345,7 +345,7 @@ namespace Dralevio.Longinus.Common.ContentManagement
 			if (ab_DeleteFile)
 				File.Delete(FilePath);
 			ms_FilePath = null;
-			mk_BlockChecksums = null;
+			mk_CompletedBlocks = null;
 		}
 
 		#endregion

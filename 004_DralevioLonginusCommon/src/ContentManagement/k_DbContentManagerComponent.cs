@@ -11,7 +11,7 @@ namespace Dralevio.Longinus.Common.ContentManagement
     [ComponentConfigurationType(typeof(k_DbContentManagerComponent.k_Arguments))]
     public class k_DbContentManagerComponent : IComponent, IServiceLocator, IDisposable
     {
-        [XmlRoot("Arguments", Namespace = "http://schemas.loader.example/Pcf/LoaderConfig/2006")]
+        [XmlRoot("Arguments", Namespace = "http://schemas.dralevio.com/Pcf/LoaderConfig/2006")]
         public class k_Arguments
         {
             [XmlElement("ContentDbFullName")]
@@ -87,7 +87,8 @@ namespace Dralevio.Longinus.Common.ContentManagement
             // Nulling the field makes a second Dispose a no-op.
             if (mk_DbContentManager != null)
             {
-                mk_DbContentManager.Dispose();
+                // Through IDisposable, which the concrete managers implement anew; the base Dispose is empty.
+                ((IDisposable)mk_DbContentManager).Dispose();
                 mk_DbContentManager = null;
             }
         }

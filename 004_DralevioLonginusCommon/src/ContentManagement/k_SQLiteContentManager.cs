@@ -49,6 +49,7 @@ namespace Dralevio.Longinus.Common.ContentManagement {
 					ls_Query = "PRAGMA auto_vacuum = 1";
 					lk_DbCommand = CreateCommand(ls_Query);
 					lk_DbCommand.Connection = lk_DbConnection.Connection;
+					lk_DbCommand.ExecuteNonQuery();
 					ls_Query = "PRAGMA synchronous = NORMAL";
 					lk_DbCommand = CreateCommand(ls_Query);
 					lk_DbCommand.Connection = lk_DbConnection.Connection;

@@ -6,7 +6,6 @@ using System.Data.Common;
 using System.Diagnostics;
 using Dralevio.Collections.Specialized;
 using System.Xml.Serialization;
-using Dralevio.Xml.Serialization;
 
 namespace Dralevio.Longinus.Common.ContentManagement
 {

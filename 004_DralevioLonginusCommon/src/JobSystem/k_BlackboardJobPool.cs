@@ -100,19 +100,19 @@ namespace Dralevio.Longinus.Common.JobSystem {
 
 
                 switch (ae_StateSelection) {
-                    case e_JobStateSelection.WithResponse:
+                    case e_JobStateSelection.ResponseAvailable:
                     case e_JobStateSelection.All:
-                        // WithResponse reads both job groups and filters afterwards, because a job
+                        // ResponseAvailable reads both job groups and filters afterwards, because a job
                         // can only be known to have an answer once its Responses key is looked up.
                         lk_JobPairs = mk_Blackboard.FindAll(k_BlackboardPath.Combine(ms_UnsentPath, "*")).Concat(
                             mk_Blackboard.FindAll(k_BlackboardPath.Combine(ms_SentPath, "*")));
                         break;
 
-                    case e_JobStateSelection.OnlyUnsent:
+                    case e_JobStateSelection.NotSent:
                         lk_JobPairs = mk_Blackboard.FindAll(k_BlackboardPath.Combine(ms_UnsentPath, "*"));
                         break;
 
-                    case e_JobStateSelection.OnlySent:
+                    case e_JobStateSelection.Sent:
                         lk_JobPairs = mk_Blackboard.FindAll(k_BlackboardPath.Combine(ms_SentPath, "*"));
                         break;
 
@@ -149,9 +149,9 @@ namespace Dralevio.Longinus.Common.JobSystem {
                             lk_Response = CheckAndCreateTimeoutResponse(lk_JobInfo, lk_JobPair.Value.ExpirationTime);
                         }
 
-                        // Only WithResponse drops jobs without an answer. The other selections
+                        // Only ResponseAvailable drops jobs without an answer. The other selections
                         // return them with a null Response.
-                        if (ae_StateSelection != e_JobStateSelection.WithResponse || lk_Response != null) {
+                        if (ae_StateSelection != e_JobStateSelection.ResponseAvailable || lk_Response != null) {
                             lk_InfoResponses.Add(new k_JobInfoResponse {
                                 JobInfo = lk_JobInfo,
                                 Response = lk_Response
@@ -187,7 +187,7 @@ namespace Dralevio.Longinus.Common.JobSystem {
 
 
         public List<k_Response> GetResponses(string as_MethodPrefix) {
-            return (from lk_InfoResponse in GetJobInfoResponses(as_MethodPrefix, e_JobStateSelection.WithResponse)
+            return (from lk_InfoResponse in GetJobInfoResponses(as_MethodPrefix, e_JobStateSelection.ResponseAvailable)
                     where lk_InfoResponse.Response != null
                     select lk_InfoResponse.Response).ToList();
         }

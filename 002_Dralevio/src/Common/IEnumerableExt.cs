@@ -60,13 +60,14 @@ namespace Dralevio.Common
         /// If the sequence is empty, returns default(TElt)
         public static T MinElementOrDefault<T>(this IEnumerable<T> coll, Func<T, IComparable> selector)
         {
-            // The search starts from default(T), not from the first element. The selector receives
-            // default(T), which may be null, and an element that does not beat the default's key
-            // is never chosen.
             T result = default(T);
+            bool isFirst = true;
             foreach(T elt in coll)
-                if(selector(elt).CompareTo(selector(result)) < 0)
+            {
+                if(isFirst || selector(elt).CompareTo(selector(result)) < 0)
                     result = elt;
+                isFirst = false;
+            }
             return result;
         }
 
@@ -87,9 +88,13 @@ namespace Dralevio.Common
         public static T MaxElementOrDefault<T>(this IEnumerable<T> coll, Func<T, IComparable> selector)
         {
             T result = default(T);
+            bool isFirst = true;
             foreach(T elt in coll)
-                if(selector(elt).CompareTo(selector(result)) > 0)
+            {
+                if(isFirst || selector(elt).CompareTo(selector(result)) > 0)
                     result = elt;
+                isFirst = false;
+            }
             return result;
         }
 
@@ -134,10 +139,18 @@ namespace Dralevio.Common
                 if(str.Length <= ind)
                     return ~ind2;
 
-                // Before doing anything, optimize away common prefixes
-                for(int preInd = ind; preInd != -1; --preInd)
-                    if(str[preInd] != value[preInd])
-                        return ~ind2;
+                // Before doing anything, optimize away common prefixes; an element that sorts
+                // lower at the first differing char is skipped
+                int preInd = 0;
+                while(preInd < ind && str[preInd] == value[preInd])
+                    preInd++;
+                if(str[preInd] > value[preInd])
+                    return ~ind2;
+                if(str[preInd] < value[preInd])
+                {
+                    ind = preInd;
+                    continue;
+                }
                
                 // Do the trick: descend the string until needed, comparing
                 // certain character of both `value` and the source string
@@ -159,9 +172,8 @@ namespace Dralevio.Common
                 if(ind == value.Length)
                     return (str.Length != value.Length) ? ~ind2 : ind2;
             }
-            // After the loop ends, ind2 is the last index, so ~ind2 points before the last
-            // element. An empty sequence gives ~(-1), which is 0.
-            return ~ind2;            
+            // Every element sorts lower: insert after the last one.
+            return ~(ind2 + 1);            
         }
     }
 }

@@ -640,10 +640,9 @@ namespace Dralevio.Collections.Specialized
 		/// <exception cref="ArgumentException">Source or target range is out of bounds</exception>
 		public void CopyTo( byte[] ak_Data, int ai_Index )
 		{
-			// Copies ak_Data.Length - ai_Index bytes, which is the free room in the target, not
-			// the size of this set. Buffer.BlockCopy throws ArgumentException if either range runs
-			// out of bounds.
-			Buffer.BlockCopy( this.mk_Data, 0, ak_Data, ai_Index, ak_Data.Length - ai_Index );
+			// Copies the bytes of this set. Buffer.BlockCopy throws ArgumentException if the
+			// target range runs out of bounds.
+			Buffer.BlockCopy( this.mk_Data, 0, ak_Data, ai_Index, this.mk_Data.Length );
 		}
 
 

@@ -5,9 +5,10 @@ using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Text;
 using Dralevio.Common.Win32Api;
-using Dralevio.Common.Win32Api.AdvApi32Lib;
-using Dralevio.Common.Win32Api.Kernel32Lib;
-using Dralevio.Common.Win32Api.UserEnvLib;
+using static Dralevio.Common.Win32Api.AdvApi32Lib;
+using AdvApi32 = Dralevio.Common.Win32Api.AdvApi32Lib;
+using Kernel32 = Dralevio.Common.Win32Api.Kernel32Lib;
+using UserEnv = Dralevio.Common.Win32Api.UserEnvLib;
 
 namespace Dralevio.Common.Security
 {
@@ -280,6 +281,32 @@ namespace Dralevio.Common.Security
 			return prt;
 		}
 
+		/// <summary>
+		/// TOKEN_USER and TOKEN_OWNER start with a SID pointer into the same buffer, after the
+		/// struct, so the buffer gets the size the first call reports and the SID is copied before
+		/// it is freed.
+		/// </summary>
+		private SecurityIdentifier GetSidInfo( TOKEN_INFORMATION_CLASS infoClass )
+		{
+			uint length;
+			AdvApi32.GetTokenInformation( (IntPtr)_handle, infoClass, IntPtr.Zero, 0, out length );
+			IntPtr buffer = Marshal.AllocHGlobal( (int)length );
+
+			try
+			{
+				if ( !AdvApi32.GetTokenInformation( (IntPtr)_handle, infoClass, buffer, length, out length ) )
+				{
+					throw new Win32Exception();
+				}
+
+				return new SecurityIdentifier( Marshal.ReadIntPtr( buffer ) );
+			}
+			finally
+			{
+				Marshal.FreeHGlobal( buffer );
+			}
+		}
+
 		public CriticalHandle Handle
 		{
 			get { return _handle; }
@@ -305,15 +332,7 @@ namespace Dralevio.Common.Security
 		{
 			get
 			{
-				var user = new TOKEN_USER();
-
-				GetInfo(
-					ref user,
-					(uint)Marshal.SizeOf( typeof( TOKEN_USER ) ),
-					TOKEN_INFORMATION_CLASS.TokenUser
-				);
-
-				return new SecurityIdentifier( user.User.Sid );
+				return GetSidInfo( TOKEN_INFORMATION_CLASS.TokenUser );
 			}
 		}
 
@@ -321,15 +340,7 @@ namespace Dralevio.Common.Security
 		{
 			get
 			{
-				var owner = new TOKEN_OWNER();
-
-				GetInfo(
-					ref owner,
-					(uint)Marshal.SizeOf( typeof( TOKEN_OWNER ) ),
-					TOKEN_INFORMATION_CLASS.TokenOwner
-				);
-
-				return new SecurityIdentifier( owner.Owner );
+				return GetSidInfo( TOKEN_INFORMATION_CLASS.TokenOwner );
 			}
 		}
 
@@ -1141,7 +1152,7 @@ namespace Dralevio.Common.Security
 			if ( _ProfileInfo != null )
 			{
 				// Loading again first unloads any profile loaded earlier through this instance.
-				AdvApi32.UnloadUserProfile((IntPtr)_handle, _ProfileInfo.Value.hProfile);
+				UserEnv.UnloadUserProfile((IntPtr)_handle, _ProfileInfo.Value.hProfile);
 			}
 
 			var windowsIdentity = new WindowsIdentity((IntPtr)_handle);
@@ -1171,7 +1182,7 @@ namespace Dralevio.Common.Security
 				// same profile twice.
 				_ProfileInfo = null;
 
-				return profilePtr == IntPtr.Zero || AdvApi32.UnloadUserProfile( (IntPtr)_handle, profilePtr );
+				return profilePtr == IntPtr.Zero || UserEnv.UnloadUserProfile( (IntPtr)_handle, profilePtr );
 			}
 
 			return true;

@@ -11,6 +11,10 @@ namespace Dralevio.Common.Win32Api
     /// LoadUserProfile flag that suppresses UI.
     /// </summary>
     internal const uint PI_NOUI = 0x00000001;
+    /// <summary>
+    /// The flag UserProfileHandle passes to LoadUserProfile; the same value as PI_NOUI.
+    /// </summary>
+    internal const uint PT_TEMPORARY = PI_NOUI;
   
     /// <summary>
     /// CharSet.Auto makes the LPTStr string fields of PROFILEINFO marshal as Unicode on Windows NT

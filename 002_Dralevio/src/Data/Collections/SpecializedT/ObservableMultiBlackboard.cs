@@ -70,7 +70,7 @@ namespace  Dralevio.Data.Collections.SpecializedT {
 
 			if (removedCount > 0) {
 
-				const e_BlackboardChangeType k_changeType = e_BlackboardChangeType.Removed;
+				const e_BlackboardChangeType k_changeType = e_BlackboardChangeType.Remove;
 
 				foreach (var id in ids) {
 					// Removals are reported with an empty key and no values, so only handlers
@@ -89,7 +89,7 @@ namespace  Dralevio.Data.Collections.SpecializedT {
 
 			if (removedCount > 0) {
 
-				const e_BlackboardChangeType k_changeType = e_BlackboardChangeType.Removed;
+				const e_BlackboardChangeType k_changeType = e_BlackboardChangeType.Remove;
 
 				foreach (var id in ids) {
 					FireChange(id, k_changeType, string.Empty, null, null);

@@ -51,7 +51,7 @@ namespace  Dralevio.Data.Collections.SpecializedT {
 
 			if (li_ResultCount > 0) {
 				foreach (var k_Pair in k_RemovedPairs) {
-					FireChange(e_BlackboardChangeType.Removed, k_Pair.Key, k_Pair.Value, null);
+					FireChange(e_BlackboardChangeType.Remove, k_Pair.Key, k_Pair.Value, null);
 				}				
 			}
 
@@ -84,7 +84,7 @@ namespace  Dralevio.Data.Collections.SpecializedT {
 		public void Add(string as_Key, r_Expirable ar_Item) {
 			mk_SrcBoard.Add(as_Key, ar_Item);
 
-			FireChange(e_BlackboardChangeType.Added, as_Key, null, ar_Item);
+			FireChange(e_BlackboardChangeType.Add, as_Key, null, ar_Item);
 		}
 
 
@@ -107,7 +107,7 @@ namespace  Dralevio.Data.Collections.SpecializedT {
 				return false;
 			}
 
-			FireChange(e_BlackboardChangeType.Removed, as_Key, k_Old, null);
+			FireChange(e_BlackboardChangeType.Remove, as_Key, k_Old, null);
 
 			return true;
 		}

@@ -4,8 +4,8 @@ using Dralevio.Collections.SpecializedT;
 
 namespace  Dralevio.Data.Collections.SpecializedT {
 	/// <summary>
-	/// Equality compares the handler by reference, the change kinds exactly and the prefix
-	/// ordinally, so two infos built from the same delegate instance and arguments are equal.
+	/// Equality compares the handler by value (target and method), the change kinds exactly and the
+	/// prefix ordinally, so two infos built from the same method group and arguments are equal.
 	/// </summary>
 	[DebuggerDisplay("Key = {Prefix}, Types = {Types}, Handler = {Handler}")]
 	public struct r_BlackboardChangeHandlerInfo : IEquatable<r_BlackboardChangeHandlerInfo> {
@@ -25,7 +25,7 @@ namespace  Dralevio.Data.Collections.SpecializedT {
 
 
 		public static bool Equals(r_BlackboardChangeHandlerInfo ar_Left, r_BlackboardChangeHandlerInfo ar_Right) {
-			return ReferenceEquals(ar_Left.Handler, ar_Right.Handler) &&
+			return ar_Left.Handler == ar_Right.Handler &&
 				ar_Left.Types == ar_Right.Types &&
 				string.Equals(ar_Left.Prefix, ar_Right.Prefix, StringComparison.Ordinal);
 		}

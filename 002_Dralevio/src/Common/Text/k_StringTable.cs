@@ -115,10 +115,9 @@ namespace Dralevio.Common.Text
             as_String = null;
             var lb_Found = false;
 
-            // Languages are tried in array order, and the first non-null text wins. Entries under
-            // mw_AnyLcid are not looked up here.
+            // Languages are tried in array order, and the first non-null text wins. mw_AnyLcid is
+            // looked up too, but never marked.
             foreach (Int32 li_Lcid in ak_Lcids)
-                if (li_Lcid != 0xFFFF)
                 {
                     var lk_Key = new r_StringKey(ai_Id, li_Lcid);
 
@@ -148,7 +147,7 @@ namespace Dralevio.Common.Text
                     }
                     // Marking is asked for only after loaders have run, so the next request for
                     // this language stops at the cache.
-                    if (ab_MarkNulls)
+                    if (ab_MarkNulls && li_Lcid != mw_AnyLcid)
                         using (new r_WriterLock(SyncLock))
                             mk_Strings[lk_Key] = null;
                 }

@@ -119,8 +119,8 @@ namespace Dralevio.Common.Text
     private string ReadLocales(XmlTextReader ak_Reader)
     {
       string ls_Src = string.Empty;
-      // Strings read before any Locale element, or under a Locale without Lcid, are stored under
-      // UInt16.MaxValue. The value carries over to later String elements until the next Locale.
+      // Strings under a Locale without Lcid are stored under UInt16.MaxValue, like strings
+      // outside any Locale.
       mi_Lcid = UInt16.MaxValue;
 
       while (ak_Reader.MoveToNextAttribute())
@@ -273,8 +273,12 @@ namespace Dralevio.Common.Text
         // No resolver is set, so external DTDs and entities are not fetched while parsing.
         lk_Reader.XmlResolver = null;
         string ls_Src = string.Empty;
+        // Strings outside any Locale are language neutral.
+        mi_Lcid = UInt16.MaxValue;
         while (lk_Reader.Read())
         {
+          if (lk_Reader.NodeType == XmlNodeType.EndElement && lk_Reader.Name == "Locale")
+            mi_Lcid = UInt16.MaxValue;
           if (lk_Reader.NodeType == XmlNodeType.Element)
           {
             switch (lk_Reader.Name)
@@ -283,7 +287,10 @@ namespace Dralevio.Common.Text
                 ReadStringTable(lk_Reader);
                 break;
               case "Locale":
+                bool lb_Empty = lk_Reader.IsEmptyElement;
                 ls_Src = ReadLocales(lk_Reader);
+                if (lb_Empty)
+                  mi_Lcid = UInt16.MaxValue;
                 if (ls_Src.Length > 0)
                 {
                   lk_Files.Add(ls_Src);

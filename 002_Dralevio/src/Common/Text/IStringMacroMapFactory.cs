@@ -1,0 +1,7 @@
+namespace Dralevio.Common.Text
+{
+    public interface IStringMacroMapFactory
+    {
+        IStringMacroMap Create();
+    }
+}

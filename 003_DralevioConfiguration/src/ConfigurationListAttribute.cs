@@ -3,9 +3,9 @@ namespace Dralevio.Configuration
     using System;
 
     /// <summary>
-    /// Marks an array member whose items are child elements with the given item name.
+    /// Marks an array property whose items are child elements with the given item name.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Property)]
     public class ConfigurationListAttribute : Attribute
     {
         private string  ms_ItemName;

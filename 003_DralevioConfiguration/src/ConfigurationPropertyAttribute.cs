@@ -3,10 +3,10 @@ namespace Dralevio.Configuration
     using System;
 
     /// <summary>
-    /// Marks a property or field that is read and written as a value of its element. Without a name
-    /// the member's own name is used; DefaultValue is taken when the source holds no value.
+    /// Marks a property that is read and written as a value of its element. Without a name
+    /// the property's own name is used; DefaultValue is taken when the source holds no value.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Property)]
     public class ConfigurationPropertyAttribute : Attribute
     {
         private string  ms_Name;

@@ -50,7 +50,7 @@ namespace Dralevio.Longinus.Common
 			int li_ColonIndex = Array.IndexOf(ak_Data, (byte) '"', 11);
 			// The closing quote must be followed by the brace that ends the header object;
 			// otherwise the data did not come from Serialize(object).
-			if (li_ColonIndex == -1 || li_ColonIndex != ak_Data.Length-1 &&
+			if (li_ColonIndex == -1 || li_ColonIndex == ak_Data.Length-1 ||
 				ak_Data[li_ColonIndex + 1] != '}')
 			{
 				throw new SerializationException

@@ -115,8 +115,9 @@ namespace Dralevio.Longinus.Common.Applications
 			if(outputNode.NodeType == XmlNodeType.Attribute
 				|| outputNode.NodeType == XmlNodeType.Text)
 				return outputNode;
-			// Returns null for an element without a text child; Merge turns that into an error.
-			return outputNode.ChildNodes.Cast<XmlNode>().FirstOrDefault(node => node.NodeType == XmlNodeType.Text);
+			// An element without a text child (one just created or added) gets an empty one.
+			return outputNode.ChildNodes.Cast<XmlNode>().FirstOrDefault(node => node.NodeType == XmlNodeType.Text)
+				?? outputNode.AppendChild(outputNode.OwnerDocument.CreateTextNode(""));
 		}
 
 		private static void AddNodeValue(XmlNode outputNode, string value)

@@ -164,7 +164,7 @@ namespace Dralevio.Longinus.Common.WcfClient
                 switch (Binding)
                 {
                     //  Creeert WebHttp.
-                    case WcfHost.e_Binding.WEBHTTP:
+                    case WcfHost.e_Binding.Http:
                         var lk_WebHttpBinding =
                     new WebHttpBinding(WebHttpSecurityMode.Transport);
                         // Transport mode means HTTPS only. Basic credentials are sent in the HTTP
@@ -197,7 +197,7 @@ namespace Dralevio.Longinus.Common.WcfClient
                         webBehavior = lk_WebBehavior;
                         break;
                     //  Creeert een binaire binding op basis van named pipes.
-                    case WcfHost.e_Binding.BINARY:
+                    case WcfHost.e_Binding.NetNamedPipe:
                         var lk_BinaryMessageEncodingBindingElement =
                             new BinaryMessageEncodingBindingElement();
                         SetXmlReaderQuotas(lk_BinaryMessageEncodingBindingElement.ReaderQuotas);
@@ -221,7 +221,7 @@ namespace Dralevio.Longinus.Common.WcfClient
                         break;
 
                     //  Creeert basis nettcp binding.
-                    case WcfHost.e_Binding.NETTCP:
+                    case WcfHost.e_Binding.Tcp:
                         var lk_NetTcpBinding = new NetTcpBinding(SecurityMode.Message);
                         // This binding ignores al_MaxReceivedMessageSize and always uses 268435456
                         // bytes, which is 256 × 1024 × 1024, or 256 MiB.

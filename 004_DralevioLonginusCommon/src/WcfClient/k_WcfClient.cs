@@ -111,14 +111,14 @@ namespace Dralevio.Longinus.Common.WcfClient
                         DefaultBodyStyle = System.ServiceModel.Web.WebMessageBodyStyle.WrappedRequest
                     };
                     break;
-                case e_Binding.NamedPipe:
+                case e_Binding.NetNamedPipe:
                     // Named pipes stay on the local machine. No security mode is used, and the
                     // credential setter has no effect here.
                     NetNamedPipeBinding namedPipeBinding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
                     namedPipeBinding.MaxReceivedMessageSize = 256 << 20;
                     mk_Binding = namedPipeBinding;
                     break;
-                case e_Binding.NetTcp:
+                case e_Binding.Tcp:
                     // Message security with user name credentials. The server certificate is
                     // validated using certificateSettings when those are given.
                     NetTcpBinding netTcpBinding = new NetTcpBinding(SecurityMode.Message);

@@ -94,7 +94,7 @@ namespace Dralevio.Longinus.Common.WcfClient
 
             public k_Arguments()
             {
-                Binding = e_Binding.NamedPipe;
+                Binding = e_Binding.NetNamedPipe;
                 RefreshTimeMs = DefRefreshTimeMs;
                 ErrorRefreshTimeMs = DefErrorRefreshTimeMs;
             }

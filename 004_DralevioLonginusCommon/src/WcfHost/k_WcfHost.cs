@@ -212,7 +212,7 @@ namespace Dralevio.Longinus.Common.WcfHost
                     ak_Arguments.NetTcpBinding != null &&
                     ak_Arguments.NetTcpBinding.MirroringNetPipeInNetTcp)
                 {
-                    le_ActiveBindings |= e_Binding.NetTcp;
+                    le_ActiveBindings |= e_Binding.Tcp;
                 }
 
                 if (!lk_ServiceConfig.AuthorizationRequired)
@@ -257,7 +257,7 @@ namespace Dralevio.Longinus.Common.WcfHost
 
                 #region NetTcp Endpoint
 
-                if ((le_ActiveBindings & e_Binding.NetTcp) == e_Binding.NetTcp)
+                if ((le_ActiveBindings & e_Binding.Tcp) == e_Binding.Tcp)
                 {
                     var lk_Binding = new NetTcpBinding(SecurityMode.Message);
 
@@ -351,10 +351,17 @@ namespace Dralevio.Longinus.Common.WcfHost
                     lk_ServiceEndpoint.Contract.Behaviors.Add(new k_ContractBehavior(ak_ServiceHost.Type, ak_ServiceHost.ConstructorParameters));
                 }
 
+                if (lk_ServiceEndpoint == null) continue; // no active binding for this service
+
                 foreach (var lk_Operation in lk_ServiceEndpoint.Contract.Operations)
                 {
                     //Set the max items in the object graph and the known types. A fix to "The maximum items allowed in a graph has been reached"
-                    lk_Operation.Behaviors.Find<DataContractSerializerOperationBehavior>().MaxItemsInObjectGraph = 500000000;
+                    // Mono adds no DataContractSerializerOperationBehavior to an operation.
+                    var lk_SerializerBehavior = lk_Operation.Behaviors.Find<DataContractSerializerOperationBehavior>();
+                    if (lk_SerializerBehavior != null)
+                    {
+                        lk_SerializerBehavior.MaxItemsInObjectGraph = 500000000;
+                    }
 
                     foreach (var lk_KnownType in lk_EndpointInfo.Value.ServiceConfig.KnownTypes)
                     {
@@ -391,6 +398,13 @@ namespace Dralevio.Longinus.Common.WcfHost
                     ak_ServiceHost.ServiceHost.Credentials.UserNameAuthentication.CustomUserNamePasswordValidator = new CustomUserNamePasswordValidator(ak_Arguments.NetTcpBinding.UserName,
                                                                                                                                                        ak_Arguments.NetTcpBinding.Password);
                 }
+            }
+
+            // Services without an active binding leave the host with no endpoint: it stays closed.
+            if (ak_ServiceHost.ServiceHost.Description.Endpoints.Count == 0)
+            {
+                ak_ServiceHost.ServiceHost = null;
+                return;
             }
 
             // Open the host
@@ -462,7 +476,7 @@ namespace Dralevio.Longinus.Common.WcfHost
                                 }
                                 else if (lk_ServiceEndpoint.Address.ToString().StartsWith("net.tcp://"))
                                 {
-                                    le_Binding = e_Binding.NetTcp;
+                                    le_Binding = e_Binding.Tcp;
                                 }
 
                                 var lk_ServiceUri = lk_ServiceEndpoint.Address.Uri;

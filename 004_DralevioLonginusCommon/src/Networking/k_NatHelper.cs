@@ -375,7 +375,7 @@ namespace Dralevio.Longinus.Common.Networking
                 if (lk_OldMapping != null &&
                     lk_OldMapping.Protocol == lk_Mapping.Protocol &&
                     lk_OldMapping.PrivatePort == lk_Mapping.PrivatePort &&
-                    lk_OldMapping.PublicPort != lk_Mapping.PublicPort &&
+                    lk_OldMapping.PublicPort == lk_Mapping.PublicPort &&
                     (lk_OldMapping.Lifetime == 0 || lk_OldMapping.Lifetime > mr_CheckTimespan.TotalSeconds / 2))
                 {
                     Log.Trace("No need to refresh mapping '" + lk_OldMapping + "' on device '" + lk_DeviceInfo.Device + "'.");

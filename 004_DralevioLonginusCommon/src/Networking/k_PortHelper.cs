@@ -81,6 +81,13 @@ namespace Dralevio.Longinus.Common.Networking
 		                // The upper bound of Random.Next is exclusive. For 5000..5010 the
 		                // candidates are 5000 to 5009, and ai_PortMax itself is never chosen.
 		                li_Port = lk_Rand != null ? lk_Rand.Next(ai_PortMin, ai_PortMax) : ai_PortMin;
+		                if (ae_Protocol == e_Protocol.Udp)
+		                {
+		                    using (var lk_Client = new UdpClient(new IPEndPoint(IPAddress.Any, li_Port)))
+		                    {
+		                        return ((IPEndPoint)lk_Client.Client.LocalEndPoint).Port;
+		                    }
+		                }
                         var lk_Listener = new TcpListener(IPAddress.Any, li_Port);
                         lk_Listener.Start(0);
                         // Reads the port actually bound, which differs from the request when port

@@ -240,15 +240,19 @@ namespace Dralevio.Longinus.Common.Torrent
           lk_Manager.HashCheck(false);
         }
       }
-      // Waits with no timeout. It returns only when OnTorrentStateChanged sees this torrent leave
-      // the Hashing state.
-      WaitHandle.WaitAny(new[] { lk_HashEvent });
+      // Waits up to ar_Timeout for OnTorrentStateChanged to see this torrent leave the Hashing
+      // state. The event is then dropped, so that the next CheckHash starts a new check.
+      WaitHandle.WaitAny(new[] { lk_HashEvent }, ar_Timeout);
+      lock(mk_HashEvents)
+      {
+        mk_HashEvents.Remove(as_InfoHash64);
+      }
     }
 
     /// <summary>
     /// Checks whether the torrent exists in the torrent manager or not.
     /// </summary>
-    /// <param name="as_InfoHash64">Torrent info hash (base32 encoded).</param>
+    /// <param name="as_InfoHash64">Torrent info hash (Base64 encoded).</param>
     /// <returns>True if the torrent exists. False otherwise.</returns>
     public Boolean HasTorrent(String as_InfoHash64)
     {
@@ -258,7 +262,7 @@ namespace Dralevio.Longinus.Common.Torrent
     /// <summary>
     /// Gets the progress info for a single torrent.
     /// </summary>
-    /// <param name="as_InfoHash64">Infohash Base-32 Encoded.</param>
+    /// <param name="as_InfoHash64">Infohash Base64 encoded.</param>
     /// <returns>Progress Information for the torrent handled by the client.</returns>    
     public k_TorrentPeerState GetState(String as_InfoHash64, Int32 timeoutInMs)
     {
@@ -283,7 +287,7 @@ namespace Dralevio.Longinus.Common.Torrent
     /// <summary>
     /// Removes the specified torrent.
     /// </summary>    
-    /// <param name="as_InfoHash64">Info hash of the torrent specified (Base32 encoded).</param>    
+    /// <param name="as_InfoHash64">Info hash of the torrent specified (Base64 encoded).</param>    
     /// <throws type="ArgumentOutOfRangeException">as_InfoHash64 not recognized.</throws>
     public Boolean RemoveTorrent(String as_InfoHash64)
     {
@@ -371,7 +375,7 @@ namespace Dralevio.Longinus.Common.Torrent
     /// <summary>
     /// Stop single torrent.
     /// </summary>
-    /// <param name="as_InfoHash64">Infohash Base-32 Encoded.</param>
+    /// <param name="as_InfoHash64">Infohash Base64 encoded.</param>
     /// <returns>True if the torrent stopped. False otherwise.</returns>
     /// <throws type="ArgumentOutOfRangeException">as_InfoHash64 not recognized.</throws>
     public Boolean StopTorrent(String as_InfoHash64)

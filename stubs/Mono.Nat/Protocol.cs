@@ -1,0 +1,9 @@
+// Stand-in for Mono.Nat (stubs/Mono.Nat): the transport protocol of a port mapping.
+namespace Mono.Nat
+{
+  public enum Protocol
+  {
+    Tcp,
+    Udp
+  }
+}

@@ -14,7 +14,7 @@ namespace Dralevio.Longinus.Common.WcfClient
     /// Hiermee is het mogelijk om eenvoudig een instantie van een WCF service te maken 
     /// (ChannelFactory in te pakken). De user-name en password kunnen via een aparte klasse worden gezet.
     /// </summary>
-    public class k_Service : k_ServiceInfo, IService
+    public class k_Service : k_ServiceInfo, IService, IDisposable
     {
         /// <summary>
         /// Het type van de ChannelFactory.
@@ -280,8 +280,12 @@ namespace Dralevio.Longinus.Common.WcfClient
                 foreach (var lk_OperationDescription in mk_ChannelFactory.Endpoint.Contract.Operations)
                 {
                     //  maximale items in grafiek?
-                    lk_OperationDescription.Behaviors.Find<DataContractSerializerOperationBehavior>().
-                        MaxItemsInObjectGraph = 500000000;
+                    // Mono adds no DataContractSerializerOperationBehavior to an operation.
+                    var lk_SerializerBehavior = lk_OperationDescription.Behaviors.Find<DataContractSerializerOperationBehavior>();
+                    if (lk_SerializerBehavior != null)
+                    {
+                        lk_SerializerBehavior.MaxItemsInObjectGraph = 500000000;
+                    }
                     // Every known type is added to every operation of the contract, not only to
                     // the operations that use it.
                     foreach (string ls_KnownTypeName in KnownTypes)

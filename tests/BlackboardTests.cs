@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Dralevio.Collections.SpecializedT;
 using Dralevio.Common;
+using Dralevio.Longinus.Common.Blackboard;
 using Xunit;
 
 namespace Tests
@@ -146,6 +147,15 @@ namespace Tests
             Assert.Equal(new[] { "101 S. Set k - 9", "102 S. Set k - 9" }, mk_Events);
             Assert.Equal(2, lk_Multi.RemoveAllMultiple(new[] { 1, 2 }, "k"));
             Assert.Empty(lk_Multi.GetMultiple(new[] { 1, 2 }, "k"));
+        }
+
+        [Fact]
+        public void ClassPath_NestedTypesGiveDottedKeys()
+        {
+            Assert.Equal("Local.Client.PnPWatcher.Logging", Local.Client.PnPWatcher.Logging.FN);
+            Assert.Equal("CtS.TorrentManager.", CtS.TorrentManager.FP);
+            Assert.Equal("Logging", Local.Client.PnPWatcher.Logging.CN);
+            Assert.Equal("CtS.SiteRemote.Config.Files./m/app/SetMethod", CtS.SiteRemote.Config.Files.GetSetMethodKey("app"));
         }
     }
 }

@@ -176,6 +176,7 @@ namespace Dralevio.Collections.Generic
         private class k_Enumerator : IEnumerator<T>
         {
             k_Node mk_Node = null;
+            bool mb_Started;
             k_SimpleLinkedList<T> mk_List;
 
             internal k_Enumerator(k_SimpleLinkedList<T> ak_List)
@@ -205,22 +206,22 @@ namespace Dralevio.Collections.Generic
             }
 
             /// <summary>
-            /// A null node means the walk has not started, so the first call moves to the head.
-            /// After the end is reached, the next call starts over from the head instead of staying
-            /// finished.
+            /// The first call moves to the head. After the end is reached, the walk stays finished.
             /// </summary>
             public bool MoveNext()
             {
-                if(mk_Node == null)
+                if(!mb_Started)
                     mk_Node = mk_List.mk_Head;
-                else
+                else if(mk_Node != null)
                     mk_Node = mk_Node.Next;
+                mb_Started = true;
                 return mk_Node != null;
             }
 
             public void Reset()
             {
                 mk_Node = null;
+                mb_Started = false;
             }
         }
     }

@@ -22,12 +22,9 @@ namespace Dralevio.Common.Threading
         /// <returns></returns>
         public static k_InterlockedInt operator +(k_InterlockedInt ak_Value, int ai_Value)
         {
-            // Interlocked.Add returns the sum after the addition, so the new object holds the
-            // post-add value; the left operand is also mutated, so "x = x + 5" and "y = x + 5"
-            // both change x.
-            int li_NewValue = Interlocked.Add(ref ak_Value.mi_Value, ai_Value);
-            // A new instance is returned rather than the operand, so after "y = x + 1" the two
-            // variables refer to different objects that no longer share updates.
+            // The operand is left unchanged; a new instance holds the sum, so after "y = x + 1" the
+            // two variables refer to different objects that no longer share updates.
+            int li_NewValue = unchecked(ak_Value.mi_Value + ai_Value);
             return new k_InterlockedInt(li_NewValue);
         }
 
@@ -39,9 +36,7 @@ namespace Dralevio.Common.Threading
         /// <returns></returns>
         public static k_InterlockedInt operator -(k_InterlockedInt ak_Value, int ai_Value)
         {
-            // Subtraction is done as adding the negated value; for int.MinValue the negation wraps
-            // to itself, so subtracting int.MinValue adds it instead.
-            int li_NewValue = Interlocked.Add(ref ak_Value.mi_Value, -ai_Value);
+            int li_NewValue = unchecked(ak_Value.mi_Value - ai_Value);
             return new k_InterlockedInt(li_NewValue);
         }
 

@@ -22,12 +22,9 @@ namespace Dralevio.Common.Threading
         /// <returns></returns>
         public static k_InterlockedLong operator +(k_InterlockedLong ak_Value, long al_Value)
         {
-            // Interlocked.Add returns the sum after the addition, so the new object holds the
-            // post-add value; the left operand is also mutated, so "x = x + 5" and "y = x + 5"
-            // both change x.
-            long ll_NewValue = Interlocked.Add(ref ak_Value.ml_Value, al_Value);
-            // A new instance is returned rather than the operand, so after "y = x + 1" the two
-            // variables no longer share updates.
+            // The operand is left unchanged; a new instance holds the sum, so after "y = x + 1" the
+            // two variables no longer share updates.
+            long ll_NewValue = unchecked(Interlocked.Read(ref ak_Value.ml_Value) + al_Value);
             return new k_InterlockedLong(ll_NewValue);
         }
 
@@ -39,9 +36,7 @@ namespace Dralevio.Common.Threading
         /// <returns></returns>
         public static k_InterlockedLong operator -(k_InterlockedLong ak_Value, long al_Value)
         {
-            // Subtraction is done as adding the negated value; negating long.MinValue wraps to
-            // itself, so subtracting it adds it instead.
-            long ll_NewValue = Interlocked.Add(ref ak_Value.ml_Value, -al_Value);
+            long ll_NewValue = unchecked(Interlocked.Read(ref ak_Value.ml_Value) - al_Value);
             return new k_InterlockedLong(ll_NewValue);
         }
 

@@ -83,7 +83,7 @@ namespace Dralevio.Common.Collections.Generic
 
             // The count of matches is Count minus the one sentinel.
             var dst = new T[array.Length - matches.Count + 1];
-            var j = matches[0];
+            var j = 0;
             // The trailing Length sentinel closes the final gap. Example: Length 5 with matches at
             // 1 and 3 gives the list [-1,1,3,5], gaps of 1, 1 and 1, and a result length of 3.
             matches.Add(array.Length); // Add sentinel for copy below

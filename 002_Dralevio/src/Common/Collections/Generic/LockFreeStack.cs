@@ -69,13 +69,17 @@ namespace Dralevio.Common.Collections.Generic
 
     public void PushLast(T item)
     {
-      // Despite its name, this also inserts at the front, exactly like Push. Add therefore also
-      // puts items at the top.
+      // Appends at the end: swaps the last node's null Next for the new node, walking on when
+      // another thread appended first.
       var node = new Node(item);
+      var last = head;
       do
       {
-        node.Next = head.Next;
-      } while (!CAS(ref head.Next, node.Next, node));
+        while (last.Next != null)
+        {
+          last = last.Next;
+        }
+      } while (!CAS(ref last.Next, null, node));
     }
     
     //------------------------------------------------------------------------------------------------

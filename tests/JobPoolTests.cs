@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
+using System.Linq;
 using System.Xml;
+using Dralevio.Collections.SpecializedT;
 using Dralevio.Longinus.Common;
 using Dralevio.Longinus.Common.JobSystem;
 using Xunit;
@@ -11,6 +13,54 @@ namespace Tests
 {
     public class JobPoolTests
     {
+        private static k_JobInfo Job(string as_Id, string as_Method, TimeSpan ar_Timeout)
+        {
+            return new k_JobInfo(new k_JobPacket { Timeout = ar_Timeout, Job = new k_Job { Id = as_Id, Method = as_Method } });
+        }
+
+        [Fact]
+        public void JobPoolStoresJobsAndResponsesWithExpiryAndCallsHandlers()
+        {
+            IBlackboard lk_Board = new k_BlackboardManager(new k_MemoryMultiBlackboardManager(null), 1).Get("Jobs.");
+            var lk_Pool = new k_BlackboardJobPool(lk_Board);
+            var lk_Received = new List<string>();
+            var lk_Answered = new List<string>();
+            lk_Pool.RegisterJobHandler("Screen.", ak_Job => lk_Received.Add(ak_Job.Id));
+            lk_Pool.RegisterResponseHandler("Screen.", (ak_Job, ak_Response) => lk_Answered.Add(ak_Response.Id));
+            Assert.Throws<ArgumentException>(() => lk_Pool.RegisterJobHandler("Screen.Shot", ak_Job => { }));
+
+            lk_Pool.AddJobInfo(Job("1", "Screen.Shot", TimeSpan.FromMinutes(5)), TimeSpan.FromMinutes(10));
+            lk_Pool.AddJobInfo(Job("2", "Screen.Grab", TimeSpan.FromSeconds(-1)), TimeSpan.FromMinutes(10));
+            lk_Pool.AddJobInfo(Job("3", "Disk.Scan", TimeSpan.FromMinutes(5)), TimeSpan.FromSeconds(-1));
+            Assert.Equal(new[] { "1", "2" }, lk_Received);
+            Assert.Throws<ArgumentException>(() => lk_Pool.AddJobInfo(Job("1", "Screen.Shot", TimeSpan.Zero), TimeSpan.FromMinutes(1)));
+            Assert.NotNull(lk_Pool.GetJobInfo("3"));
+            lk_Board.RemoveExpired();
+            Assert.Null(lk_Pool.GetJobInfo("3"));
+
+            Assert.True(lk_Pool.MarkAsSent("1"));
+            Assert.Equal(new[] { "1" }, lk_Pool.GetJobInfos(null, e_JobStateSelection.Sent).Select(ak_Info => ak_Info.Job.Id));
+            Assert.Equal(new[] { "2" }, lk_Pool.GetJobInfos("Screen.", e_JobStateSelection.NotSent).Select(ak_Info => ak_Info.Job.Id));
+            Assert.Null(lk_Pool.GetResponse("1"));
+
+            lk_Pool.AddResponse(new k_Response { Id = "1", Result = new Dictionary<string, string> { { "ok", "1" } } });
+            Assert.Equal(new[] { "1" }, lk_Answered);
+            Assert.Equal("1", lk_Pool.GetResponse("1").Result["ok"]);
+            DateTime lr_JobExpiry, lr_ResponseExpiry;
+            k_JobInfo lk_Info;
+            k_Response lk_Response;
+            Assert.True(lk_Board.TryGet("Sent.1", out lk_Info, out lr_JobExpiry));
+            Assert.True(lk_Board.TryGet("Responses.1", out lk_Response, out lr_ResponseExpiry));
+            Assert.Equal(lr_JobExpiry, lr_ResponseExpiry);
+
+            Assert.Equal(-31099, lk_Pool.GetResponse("2").Error.Code);
+            Assert.Equal(new[] { "1", "2" }, lk_Pool.GetJobInfoResponses(null, e_JobStateSelection.ResponseAvailable)
+                .Select(ak_Pair => ak_Pair.Response.Id).OrderBy(as_Id => as_Id));
+
+            Assert.True(lk_Pool.RemoveJob("1"));
+            Assert.Null(lk_Pool.GetJobInfoResponse("1"));
+        }
+
         [Fact]
         public void JobPacketSurvivesADataContractRoundTripAndBecomesAJobInfo()
         {

@@ -14,7 +14,7 @@ namespace Dralevio.Longinus.Common.WcfClient
     /// Hiermee is het mogelijk om eenvoudig een instantie van een WCF service te maken 
     /// (ChannelFactory in te pakken). De user-name en password kunnen via een aparte klasse worden gezet.
     /// </summary>
-    public class k_Service : k_ServiceInfo, IService
+    public class k_Service : k_ServiceInfo, IService, IDisposable
     {
         /// <summary>
         /// Het type van de ChannelFactory.
@@ -164,7 +164,7 @@ namespace Dralevio.Longinus.Common.WcfClient
                 switch (Binding)
                 {
                     //  Creeert WebHttp.
-                    case WcfHost.e_Binding.WEBHTTP:
+                    case WcfHost.e_Binding.Http:
                         var lk_WebHttpBinding =
                     new WebHttpBinding(WebHttpSecurityMode.Transport);
                         // Transport mode means HTTPS only. Basic credentials are sent in the HTTP
@@ -197,7 +197,7 @@ namespace Dralevio.Longinus.Common.WcfClient
                         webBehavior = lk_WebBehavior;
                         break;
                     //  Creeert een binaire binding op basis van named pipes.
-                    case WcfHost.e_Binding.BINARY:
+                    case WcfHost.e_Binding.NetNamedPipe:
                         var lk_BinaryMessageEncodingBindingElement =
                             new BinaryMessageEncodingBindingElement();
                         SetXmlReaderQuotas(lk_BinaryMessageEncodingBindingElement.ReaderQuotas);
@@ -221,7 +221,7 @@ namespace Dralevio.Longinus.Common.WcfClient
                         break;
 
                     //  Creeert basis nettcp binding.
-                    case WcfHost.e_Binding.NETTCP:
+                    case WcfHost.e_Binding.Tcp:
                         var lk_NetTcpBinding = new NetTcpBinding(SecurityMode.Message);
                         // This binding ignores al_MaxReceivedMessageSize and always uses 268435456
                         // bytes, which is 256 × 1024 × 1024, or 256 MiB.
@@ -280,8 +280,12 @@ namespace Dralevio.Longinus.Common.WcfClient
                 foreach (var lk_OperationDescription in mk_ChannelFactory.Endpoint.Contract.Operations)
                 {
                     //  maximale items in grafiek?
-                    lk_OperationDescription.Behaviors.Find<DataContractSerializerOperationBehavior>().
-                        MaxItemsInObjectGraph = 500000000;
+                    // Mono adds no DataContractSerializerOperationBehavior to an operation.
+                    var lk_SerializerBehavior = lk_OperationDescription.Behaviors.Find<DataContractSerializerOperationBehavior>();
+                    if (lk_SerializerBehavior != null)
+                    {
+                        lk_SerializerBehavior.MaxItemsInObjectGraph = 500000000;
+                    }
                     // Every known type is added to every operation of the contract, not only to
                     // the operations that use it.
                     foreach (string ls_KnownTypeName in KnownTypes)

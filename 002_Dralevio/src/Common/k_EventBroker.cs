@@ -226,16 +226,15 @@ namespace Dralevio.Common
 
         /// <summary>
         /// Runs entries highest priority first. Synchronous handlers run on the calling thread, and
-        /// an exception from one stops the remaining entries. A handler must not cause an entry to
-        /// be inserted into or removed from this name's list while it is being fired, since that
-        /// changes the list during the foreach and throws InvalidOperationException.
+        /// an exception from one stops the remaining entries. The entries are copied first, so a
+        /// handler may add or remove handlers, itself included, while the event is fired.
         /// </summary>
         public void FireEvent(String eventName, Object sender, EventArgs eventArgs)
         {
             if (!_events.TryGetValue(eventName, out var eventList))
                 return;
 
-            foreach (var eventEntry in eventList)
+            foreach (var eventEntry in eventList.ToArray())
             {
                 if (!eventEntry.Asynchronous)
                     ((EventHandler)eventEntry.Handler)(sender, eventArgs);
@@ -253,7 +252,7 @@ namespace Dralevio.Common
             if (!_events.TryGetValue(eventName, out var eventList))
                 return;
 
-            foreach (var eventEntry in eventList)
+            foreach (var eventEntry in eventList.ToArray())
             {
                 if (!eventEntry.Asynchronous)
                     ((Action<T>)eventEntry.Handler)(value);
@@ -267,7 +266,7 @@ namespace Dralevio.Common
             if (!_events.TryGetValue(eventName, out var eventList))
                 return;
 
-            foreach (var eventEntry in eventList)
+            foreach (var eventEntry in eventList.ToArray())
             {
                 if (!eventEntry.Asynchronous)
                     ((Action<T1, T2>)eventEntry.Handler)(value1, value2);
@@ -281,7 +280,7 @@ namespace Dralevio.Common
             if (!_events.TryGetValue(eventName, out var eventList))
                 return;
 
-            foreach (var eventEntry in eventList)
+            foreach (var eventEntry in eventList.ToArray())
             {
                 if (!eventEntry.Asynchronous)
                     ((Action<T1, T2, T3>)eventEntry.Handler)(value1, value2, value3);
@@ -295,7 +294,7 @@ namespace Dralevio.Common
             if (!_events.TryGetValue(eventName, out var eventList))
                 return;
 
-            foreach (var eventEntry in eventList)
+            foreach (var eventEntry in eventList.ToArray())
             {
                 if (!eventEntry.Asynchronous)
                     ((Action<T1, T2, T3, T4>)eventEntry.Handler)(value1, value2, value3, value4);
@@ -309,7 +308,7 @@ namespace Dralevio.Common
             if (!_events.TryGetValue(eventName, out var eventList))
                 return;
 
-            foreach (var eventEntry in eventList)
+            foreach (var eventEntry in eventList.ToArray())
             {
                 if (!eventEntry.Asynchronous)
                     ((Action<T1, T2, T3, T4, T5>)eventEntry.Handler)(value1, value2, value3, value4, value5);
@@ -323,7 +322,7 @@ namespace Dralevio.Common
             if (!_events.TryGetValue(eventName, out var eventList))
                 return;
 
-            foreach (var eventEntry in eventList)
+            foreach (var eventEntry in eventList.ToArray())
             {
                 if (!eventEntry.Asynchronous)
                     ((Action<T1, T2, T3, T4, T5, T6>)eventEntry.Handler)(value1, value2, value3, value4, value5, value6);
@@ -337,7 +336,7 @@ namespace Dralevio.Common
             if (!_events.TryGetValue(eventName, out var eventList))
                 return;
 
-            foreach (var eventEntry in eventList)
+            foreach (var eventEntry in eventList.ToArray())
             {
                 if (!eventEntry.Asynchronous)
                     ((Action<T1, T2, T3, T4, T5, T6, T7>)eventEntry.Handler)(value1, value2, value3, value4, value5, value6, value7);

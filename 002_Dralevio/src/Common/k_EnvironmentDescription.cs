@@ -551,8 +551,8 @@ namespace Dralevio.Common
             {
                value = value.Substring(0, varStartIdx) + varvalue + value.Substring(varEndIdx + 1);
                // Scanning resumes after the inserted value, so a value that itself contains "$("
-               // is not expanded again. A null variable value would throw here.
-               varStartIdx += varvalue.Length;
+               // is not expanded again. A null variable value expands to an empty string.
+               varStartIdx += varvalue?.Length ?? 0;
             }
             else
             {

@@ -173,6 +173,10 @@ namespace Dralevio.Common.Win32Api
         [return: MarshalAs(UnmanagedType.Bool)]
         internal static extern bool CloseHandle(IntPtr hObject);
 
+        [DllImport(LibraryName, SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        internal static extern bool IsWow64Process(IntPtr hProcess, [MarshalAs(UnmanagedType.Bool)] out bool Wow64Process);
+
         /// <summary>
         /// PTIMERAPCROUTINE.
         /// </summary>

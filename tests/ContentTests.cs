@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Xml;
+using System.Xml.Serialization;
 using Dralevio.Collections.Specialized;
+using Dralevio.Common.Components;
 using Dralevio.Longinus.Common.ContentManagement;
 using Xunit;
 
@@ -160,6 +163,28 @@ namespace Tests
             Assert.Equal(k_ContentBodyReceiver.e_BlockState.Failed, lk_States[0]);
             Assert.Equal(k_ContentBodyReceiver.e_BlockState.Completed, lk_States[1]);
             Assert.Equal(k_ContentBodyReceiver.e_BlockState.Completed, lk_States[2]);
+        }
+
+        [Fact]
+        public void ComponentServesASQLiteContentManagerFromItsLoaderArguments()
+        {
+            string ls_Storage = Path.Combine(ms_Dir, "store");
+            var lk_Xml = new XmlDocument();
+            lk_Xml.LoadXml("<Arguments xmlns='http://schemas.dralevio.com/Pcf/LoaderConfig/2006'><ContentDbFullName>" +
+                Path.Combine(ms_Dir, "c.db") + "</ContentDbFullName><StorageDirectory>" + ls_Storage + "</StorageDirectory></Arguments>");
+            // As the component loader reads the Arguments element.
+            object lk_Args = new XmlSerializer(typeof(k_DbContentManagerComponent.k_Arguments)).Deserialize(new XmlNodeReader(lk_Xml.DocumentElement));
+
+            var lk_Component = new k_DbContentManagerComponent();
+            lk_Component.Initialize(new k_GlobalServiceTable(), lk_Args);
+            var lk_Manager = (IContentManager)lk_Component.FindService(typeof(IContentManager));
+            lk_Manager.AddFile("a.bin", WriteFile("a.bin", 10), BlockSize);
+            Assert.True(lk_Manager.Contains("a.bin"));
+            Assert.Equal(Path.Combine(ls_Storage, "a.bin"), lk_Manager.ResolveFilePath("a.bin"));
+
+            lk_Component.Dispose();
+            Assert.Null(lk_Component.FindService(typeof(IContentManager)));
+            Assert.ThrowsAny<Exception>(() => lk_Manager.Contains("a.bin"));
         }
     }
 }

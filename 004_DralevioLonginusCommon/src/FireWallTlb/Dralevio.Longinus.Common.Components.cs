@@ -8,6 +8,10 @@ namespace FireWallTlb
     [ComImport]
     public interface INetFwRules : System.Collections.IEnumerable
     {
+        // Placeholder for the left-out Count: the CLR reserves a vtable slot for a method named
+        // _VtblGapN_M (M slots), so Add, Remove and Item stay at their slots.
+        void _VtblGap1_1();
+
         /// <summary>
         /// Dispatch ids must match the firewall type library; a wrong id calls a different member
         /// at run time.

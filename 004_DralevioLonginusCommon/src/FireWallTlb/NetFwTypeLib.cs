@@ -47,6 +47,10 @@ namespace FireWallTlb
 	[TypeIdentifier]
 	public interface INetFwProfile
 	{
+		// The CLR reserves vtable slots for methods named _VtblGapN_M, so each placeholder stands for
+		// the M members of the firewall type library that are left out here (Type).
+		void _VtblGap1_1();
+
 		[DispId(2)]
 		bool FirewallEnabled
 		{
@@ -71,6 +75,10 @@ namespace FireWallTlb
 			set;
 		}
 
+		// Ids 4 to 9: NotificationsDisabled, UnicastResponsesToMulticastBroadcastDisabled (get and
+		// put), RemoteAdminSettings, IcmpSettings, GloballyOpenPorts, Services.
+		void _VtblGap2_8();
+
 		[DispId(10)]
 		INetFwAuthorizedApplications AuthorizedApplications
 		{
@@ -88,6 +96,9 @@ namespace FireWallTlb
 	[TypeIdentifier]
 	public interface INetFwAuthorizedApplications : IEnumerable
 	{
+		// Placeholder for the left-out Count (vtable slot kept, see INetFwProfile).
+		void _VtblGap1_1();
+
 		/// <summary>
 		/// Adds the program to the list as a new entry.
 		/// </summary>
@@ -100,6 +111,9 @@ namespace FireWallTlb
 		[MethodImpl(MethodImplOptions.InternalCall)]
 		[DispId(3)]
 		void Remove([In, MarshalAs(UnmanagedType.BStr)] string imageFileName);
+		// Placeholder for the left-out Item.
+		void _VtblGap2_1();
+
 		/// <summary>
 		/// DispId -4 is the standard enumerator id. The custom marshaler turns the COM IEnumVARIANT
 		/// into an IEnumerator so the list works with foreach.
@@ -166,6 +180,9 @@ namespace FireWallTlb
 			set;
 		}
 
+		// Placeholder for the left-out RemoteAddresses (get and put).
+		void _VtblGap1_2();
+
 		[DispId(6)]
 		bool Enabled
 		{
@@ -186,6 +203,11 @@ namespace FireWallTlb
 	[ComImport, TypeIdentifier, Guid("98325047-C671-4174-8D81-DEFCD3F03186")]
 	public interface INetFwPolicy2
 	{
+		// Ids 1 to 6 left out: CurrentProfileTypes (get), then FirewallEnabled, ExcludedInterfaces,
+		// BlockAllInboundTraffic, NotificationsDisabled, UnicastResponsesToMulticastBroadcastDisabled
+		// (get and put each).
+		void _VtblGap1_11();
+
 		[DispId(7)]
 		INetFwRules Rules
 		{
@@ -241,6 +263,9 @@ namespace FireWallTlb
 			set;
 		}
 
+		// Placeholder for the left-out ServiceName (get and put).
+		void _VtblGap1_2();
+
 		/// <summary>
 		/// IANA protocol number, for example 6 for TCP and 17 for UDP.
 		/// </summary>
@@ -256,6 +281,10 @@ namespace FireWallTlb
 			set;
 		}
 
+		// Ids 6 to 10 left out: LocalPorts, RemotePorts, LocalAddresses, RemoteAddresses,
+		// IcmpTypesAndCodes (get and put each).
+		void _VtblGap2_10();
+
 		[DispId(11)]
 		NET_FW_RULE_DIRECTION_ Direction
 		{
@@ -267,6 +296,9 @@ namespace FireWallTlb
 			[param: In]
 			set;
 		}
+
+		// Ids 12 and 13 left out: Interfaces, InterfaceTypes (get and put each).
+		void _VtblGap3_4();
 
 		[DispId(14)]
 		bool Enabled
@@ -339,6 +371,10 @@ namespace FireWallTlb
 	[ComImport, TypeIdentifier, Guid("9C27C8DA-189B-4DDE-89F7-8B39A316782C")]
 	public interface INetFwRule2 : INetFwRule
 	{
+		// COM interop lays out no inherited members, so the 18 properties of INetFwRule (get and put
+		// each) take these slots.
+		void _VtblGap1_36();
+
 		/// <summary>
 		/// Finer setting than the bool EdgeTraversal property.
 		/// </summary>

@@ -12,7 +12,6 @@ namespace MonoTorrent.Client
 
     public ClientEngine(EngineSettings ak_Settings, SocketListener ak_Listener)
     {
-      Settings = ak_Settings;
       Listener = ak_Listener;
       Random lk_Random = new Random();
       char[] lk_Id = new char[12];
@@ -24,7 +23,6 @@ namespace MonoTorrent.Client
       Listener.Start();
     }
 
-    public EngineSettings Settings { get; private set; }
     public SocketListener Listener { get; private set; }
     public string PeerId { get; private set; }
 

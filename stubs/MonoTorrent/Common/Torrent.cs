@@ -19,7 +19,6 @@ namespace MonoTorrent.Common
     public List<RawTrackerTier> AnnounceUrls { get; private set; }
     public TorrentFile[] Files { get; private set; }
     public int PieceLength { get; private set; }
-    public long Size { get; private set; }
     internal byte[][] PieceHashes { get; private set; }
 
     public static Torrent Load(byte[] ak_Data)
@@ -58,7 +57,6 @@ namespace MonoTorrent.Common
       {
         lk_Torrent.Files = new[] { new TorrentFile(lk_Torrent.Name, (long)lk_Info["length"]) };
       }
-      lk_Torrent.Size = lk_Torrent.Files.Sum(lk_File => lk_File.Length);
 
       lk_Torrent.AnnounceUrls = new List<RawTrackerTier>();
       object lk_Announce;

@@ -2,8 +2,10 @@ using System;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using Dralevio.Longinus.Common.Networking;
 using Dralevio.Longinus.Common.PerfCounter;
+using Mono.Nat;
 using Xunit;
 
 namespace Tests
@@ -29,6 +31,39 @@ namespace Tests
             finally
             {
                 lk_Tcp.Stop();
+            }
+        }
+
+        [Fact]
+        public void NatHelperAddsRefreshesAndRemovesAMappingOnTheRouter()
+        {
+            const BindingFlags le_Private = BindingFlags.NonPublic | BindingFlags.Instance;
+            var lk_Router = LocalNatDevice.Instance;
+            using (var lk_Nat = new k_NatHelper())
+            {
+                // Discovery of the stand-in router is immediate, so the 15 s wait for it is skipped.
+                typeof(k_NatHelper).GetField("mr_InitEndUtc", le_Private).SetValue(lk_Nat, DateTime.UtcNow);
+                var lk_CheckDevices = typeof(k_NatHelper).GetMethod("CheckDevices", le_Private);
+                var lk_Mapping = new Mapping(Protocol.Udp, 41301, 41302);
+                Assert.Throws<ArgumentException>(() => lk_Nat.AddMapping(new Mapping(Protocol.Udp, 41301, 41302, 60)));
+                Assert.True(lk_Nat.AddMapping(lk_Mapping));
+                Assert.Same(lk_Mapping, lk_Router.GetSpecificMapping(Protocol.Udp, 41302));
+
+                // A fresh mapping on the router is left as it is by the periodic check.
+                var lk_Fresh = new Mapping(Protocol.Udp, 41301, 41302);
+                lk_Router.CreatePortMap(lk_Fresh);
+                lk_CheckDevices.Invoke(lk_Nat, null);
+                Assert.Same(lk_Fresh, lk_Router.GetSpecificMapping(Protocol.Udp, 41302));
+
+                // A mapping the router lost is created again.
+                lk_Router.DeletePortMap(lk_Fresh);
+                lk_CheckDevices.Invoke(lk_Nat, null);
+                Assert.Same(lk_Mapping, lk_Router.GetSpecificMapping(Protocol.Udp, 41302));
+
+                Assert.True(lk_Nat.RemoveMapping(41301));
+                Assert.Null(lk_Router.GetSpecificMapping(Protocol.Udp, 41302));
+                Assert.Empty(lk_Nat.Mappings);
+                Assert.False(lk_Nat.RemoveMapping(41301));
             }
         }
 

@@ -193,12 +193,11 @@ namespace Dralevio.Common.FileSystem
           ShellDetails str;
           if (mk_ShellFolder2.GetDetailsOf(mr_FileItemPtr, mapping.mui_Column, out str) == 0)
           {
-            // The text is copied into a 260-character buffer.
+            // The text is copied into a 260-character buffer. StrRetToBuf frees a STRRET_WSTR
+            // string itself.
             StringBuilder sb = new StringBuilder(260);
             Shell32Lib.StrRetToBuf(ref str.str, mr_FileItemPtr, sb, 260);
             val = sb.ToString();
-            if (str.str.uType == 0)
-              Marshal.FreeCoTaskMem(str.str.data.pOleStr);
           }
 
           mk_LoadedProperties.Add(prop_key, val);

@@ -143,12 +143,13 @@ namespace Dralevio.Common.IO
 		{
 			// The FileShare and FileMode enum values are passed straight through as the native
 			// share and creation-disposition numbers, while FileAccess goes through GetFileAccess.
+			// Append has no native number: it opens or creates, and the stream then seeks to the end.
 			IntPtr handle = Kernel32Lib.CreateFile(
 				path,
 				GetFileAccess(access),
 				share,
 				IntPtr.Zero,
-				mode,
+				mode == FileMode.Append ? FileMode.OpenOrCreate : mode,
 				0,
 				IntPtr.Zero
 			);
@@ -159,7 +160,10 @@ namespace Dralevio.Common.IO
 			// The SafeFileHandle owns the native handle from here on, and disposing the returned
 			// FileStream closes it.
 			SafeFileHandle fileHandle = new SafeFileHandle(handle, true);
-			return new FileStream(fileHandle, access);
+			FileStream stream = new FileStream(fileHandle, access);
+			if (mode == FileMode.Append)
+				stream.Seek(0, SeekOrigin.End);
+			return stream;
 		}
 
 		public static FileStream OpenRead(String path)

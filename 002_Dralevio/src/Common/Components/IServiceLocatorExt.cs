@@ -122,9 +122,7 @@ namespace Dralevio.Common.Components
       var lk_Configuration = ak_SvLocator.GetConfigurationManager().GetConfiguration (as_ConfigurationName);
       if (lk_Configuration == null)
       {
-        // The result of Create is discarded and nothing is thrown, so a null configuration is
-        // still returned.
-        k_ConfigurationNotFoundException.Create(as_ConfigurationName);
+        throw k_ConfigurationNotFoundException.Create(as_ConfigurationName);
       }
       return lk_Configuration;
     }

@@ -57,9 +57,7 @@ namespace Dralevio.Common.Components
     protected bool TryRegister <TService> (TService ak_Service)
       where TService : class
     {
-      var lk_GST = mk_SvLocator.FindService (typeof (IGlobalServiceTable)) as IGlobalServiceTable;
-
-      if (lk_GST == null || ak_Service == null || !lk_GST.TryRegisterService (ak_Service, typeof (TService)))
+      if (!mk_SvLocator.TryRegister (ak_Service))
       {
         return false;
       }
@@ -75,14 +73,11 @@ namespace Dralevio.Common.Components
     /// </summary>
     protected void UnregisterServices (bool ab_Dispose)
     {
-      var lk_GST = mk_SvLocator == null ? null
-        : mk_SvLocator.FindService (typeof (IGlobalServiceTable)) as IGlobalServiceTable;
-
       foreach (var lk_Entry in mk_Services)
       {
-        if (lk_GST != null)
+        if (mk_SvLocator != null)
         {
-          lk_GST.UnregisterService (lk_Entry.Value, lk_Entry.Key);
+          mk_SvLocator.TryUnregister (lk_Entry.Value, lk_Entry.Key);
         }
         if (ab_Dispose && lk_Entry.Value is IDisposable)
         {

@@ -63,10 +63,9 @@ namespace Dralevio.Common.Win32Api
     internal class PROFILEINFO
     {
       /// <summary>
-      /// The fixed 32 equals 4+4+5*4+4, the size with 4-byte pointers. It does not match the native
-      /// size in a 64-bit process.
+      /// The marshalled size: 32 with 4-byte pointers, 56 with 8-byte pointers.
       /// </summary>
-      internal readonly uint dwSize = 32;
+      internal readonly uint dwSize = (uint)Marshal.SizeOf(typeof(PROFILEINFO));
       internal uint dwFlags = 0;
       [MarshalAs(UnmanagedType.LPTStr)]
       internal string lpUserName;

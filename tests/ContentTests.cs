@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
-using System.Xml;
-using System.Xml.Serialization;
 using Dralevio.Collections.Specialized;
 using Dralevio.Common.Components;
 using Dralevio.Longinus.Common.ContentManagement;
@@ -166,24 +164,25 @@ namespace Tests
         }
 
         [Fact]
-        public void ComponentServesASQLiteContentManagerFromItsLoaderArguments()
+        public void ComponentLoadedFromALoaderConfigServesASQLiteContentManager()
         {
             string ls_Storage = Path.Combine(ms_Dir, "store");
-            var lk_Xml = new XmlDocument();
-            lk_Xml.LoadXml("<Arguments xmlns='http://schemas.dralevio.com/Pcf/LoaderConfig/2006'><ContentDbFullName>" +
-                Path.Combine(ms_Dir, "c.db") + "</ContentDbFullName><StorageDirectory>" + ls_Storage + "</StorageDirectory></Arguments>");
-            // As the component loader reads the Arguments element.
-            object lk_Args = new XmlSerializer(typeof(k_DbContentManagerComponent.k_Arguments)).Deserialize(new XmlNodeReader(lk_Xml.DocumentElement));
-
-            var lk_Component = new k_DbContentManagerComponent();
-            lk_Component.Initialize(new k_GlobalServiceTable(), lk_Args);
+            var lk_Loader = new k_ComponentLoader(null, new k_GlobalServiceTable());
+            lk_Loader.LoadConfiguration(new StringReader(
+                "<Loader.config xmlns='http://schemas.dralevio.com/Pcf/LoaderConfig/2006'><Components>" +
+                "<Component Id='Content' Type='" + typeof(k_DbContentManagerComponent).AssemblyQualifiedName + "'><Arguments>" +
+                "<ContentDbFullName>" + Path.Combine(ms_Dir, "c.db") + "</ContentDbFullName><StorageDirectory>" + ls_Storage +
+                "</StorageDirectory></Arguments></Component></Components>" +
+                "<ComponentSets><Set Id='Main'><Add Components='Content'/></Set></ComponentSets></Loader.config>"));
+            lk_Loader.ActivateSet("Main");
+            IComponent lk_Component = lk_Loader.GetActiveComponents("Main", false).Single();
             var lk_Manager = (IContentManager)lk_Component.FindService(typeof(IContentManager));
             lk_Manager.AddFile("a.bin", WriteFile("a.bin", 10), BlockSize);
             Assert.True(lk_Manager.Contains("a.bin"));
             Assert.Equal(Path.Combine(ls_Storage, "a.bin"), lk_Manager.ResolveFilePath("a.bin"));
 
-            lk_Component.Dispose();
-            Assert.Null(lk_Component.FindService(typeof(IContentManager)));
+            // Leaving the set disposes the component, which closes the database.
+            lk_Loader.ActivateSet("WellKnownSet::Null");
             Assert.ThrowsAny<Exception>(() => lk_Manager.Contains("a.bin"));
         }
     }

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using Dralevio.Common.Components;
 using Dralevio.Longinus.Common.Networking;
 using Dralevio.Longinus.Common.PerfCounter;
 using Mono.Nat;
@@ -65,6 +66,22 @@ namespace Tests
                 Assert.Empty(lk_Nat.Mappings);
                 Assert.False(lk_Nat.RemoveMapping(41301));
             }
+        }
+
+        [Fact]
+        public void NetworkingComponentRegistersItsHelpersUntilDisposed()
+        {
+            var lk_Table = new k_GlobalServiceTable();
+            lk_Table.RegisterService(lk_Table, typeof(IGlobalServiceTable));
+            var lk_Component = new k_NetworkingComponent();
+            lk_Component.Initialize(lk_Table, null);
+            Assert.Same(lk_Component.FindService(typeof(INatHelper)), lk_Table.Find<INatHelper>());
+            Assert.Same(lk_Component.FindService(typeof(IPortHelper)), lk_Table.Find<IPortHelper>());
+            Assert.Same(lk_Component.FindService(typeof(IFirewallHelper)), lk_Table.Find<IFirewallHelper>());
+            Assert.NotNull(lk_Table.Find<INatHelper>());
+            lk_Component.Dispose();
+            Assert.Null(lk_Table.Find<INatHelper>());
+            Assert.Null(lk_Table.Find<IPortHelper>());
         }
 
         [Fact]

@@ -1,14 +1,124 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading;
 using Dralevio.Common;
+using Dralevio.Common.Components;
 using Dralevio.Common.Serialization;
+using Dralevio.Common.Text;
+using Dralevio.Configuration;
 using Xunit;
 
 namespace Tests
 {
-    public class ComponentTests
+    [ConfigurationElement]
+    public class CmpEndpoint
     {
+        [ConfigurationProperty]
+        public int Port { get; set; }
+    }
+
+    public class ComponentTests : IDisposable
+    {
+        private const string ms_Ns = "http://schemas.dralevio.com/Pcf/LoaderConfig/2006";
+        private readonly string ms_Dir = Path.Combine(Path.GetTempPath(), "cmptests-" + Guid.NewGuid().ToString("N"));
+        private readonly k_GlobalServiceTable mk_GST = new k_GlobalServiceTable();
+        private readonly k_EventBroker mk_Broker = new k_EventBroker();
+        private readonly k_ComponentLoader mk_Loader;
+
+        public ComponentTests()
+        {
+            Directory.CreateDirectory(ms_Dir);
+            mk_GST.RegisterService(mk_Broker, typeof(IEventBroker));
+            mk_Loader = new k_ComponentLoader(mk_Broker, mk_GST);
+        }
+
+        public void Dispose()
+        {
+            mk_Loader.ActivateSet("WellKnownSet::Null");
+            Directory.Delete(ms_Dir, true);
+        }
+
+        [Fact]
+        public void LoaderConfigActivatesAndSwitchesSetsWithConfiguredComponents()
+        {
+            Environment.SetEnvironmentVariable("K_COMPONENT_TEST", "env");
+            mk_Loader.LoadConfiguration(new StringReader(
+                "<Loader.config xmlns='" + ms_Ns + "'><Components>" +
+                "<Component Id='Macros' Type='" + typeof(k_StringMacroMapComponent).AssemblyQualifiedName + "'><Arguments>" +
+                "<Resolvers><Resolver Name='Date' Type='" + typeof(k_DateTimeMacroResolver).AssemblyQualifiedName + "'/></Resolvers>" +
+                "<Substitutions><Substitutions><Substitution Name='Product' Value='Dralevio'/></Substitutions></Substitutions>" +
+                "<ExpandEnvironment>true</ExpandEnvironment></Arguments></Component>" +
+                "<Component Id='Scheduler' Type='" + typeof(k_SchedulerComponent).AssemblyQualifiedName + "'/>" +
+                "</Components><ComponentSets>" +
+                "<Set Id='Base'><Add Components='Macros'/></Set>" +
+                "<Set Id='Full'><Add Sets='Base' Components='Scheduler'/></Set>" +
+                "</ComponentSets></Loader.config>"));
+
+            mk_Loader.ActivateSet("Full");
+            var lk_Map = mk_GST.GetStringMacroMap();
+            Assert.Equal("Dralevio " + DateTime.UtcNow.Year + " env", lk_Map.Expand("$(Product) $(Date:year) %K_COMPONENT_TEST%"));
+            var lk_SetLocator = new k_NestedServiceLocator(new k_ComponentSetServiceLocator(mk_Loader, "Full", true));
+            Assert.Same(lk_Map, lk_SetLocator.Find<IStringMacroMap>());
+            var lk_Scheduler = lk_SetLocator.FindThrow<IScheduler>();
+            Assert.True(lk_Scheduler.IsRunning);
+            Assert.Equal(2, mk_Loader.ActiveComponents.Length);
+
+            mk_Loader.ActivateSet("Base");
+            Assert.Equal("Base", mk_Loader.ActiveSetId);
+            Assert.False(lk_Scheduler.IsRunning);
+            Assert.Null(mk_GST.Find<IScheduler>());
+            Assert.Same(lk_Map, mk_GST.Find<IStringMacroMap>());
+            Assert.Throws<k_ServiceMissingException>(() => lk_SetLocator.FindThrow<IScheduler>());
+        }
+
+        [Fact]
+        public void ConfigurationManagerComponentBuiltInCodeGivesAConfiguredElement()
+        {
+            var ls_File = Path.Combine(ms_Dir, "app.config");
+            File.WriteAllText(ls_File, "<Settings><Network Port='8080'/></Settings>");
+            var lk_Config = new k_ConfigurationManagerComponent.r_ConfigurationArguments
+            {
+                ms_Name = "App",
+                mk_Elements = new[] { new r_ElementArguments { ms_Path = "Settings/Network", ms_TypeName = typeof(CmpEndpoint).AssemblyQualifiedName } },
+                mk_Readers = new[] { new k_ConfigurationManagerComponent.k_ReaderArguments { ms_Parameters = ls_File } }
+            };
+            mk_Loader.AddComponent("Cfg", typeof(k_ConfigurationManagerComponent),
+                new k_ConfigurationManagerComponent.k_Arguments { mk_Configurations = new[] { lk_Config } });
+            mk_Loader.AddSet("S");
+            mk_Loader.AddComponentToSet("S", "Cfg");
+
+            mk_Loader.ActivateSet("S");
+
+            Assert.Equal(8080, mk_GST.GetConfigurationElement<CmpEndpoint>("App", "Settings/Network").Port);
+            Assert.Throws<Dralevio.Configuration.k_ConfigurationNotFoundException>(() => mk_GST.GetConfiguration("Missing"));
+        }
+
+        [Fact]
+        public void MortarCompilerBuildsCodeAndCallsItsEntryPointOnActivateSet()
+        {
+            File.WriteAllText(Path.Combine(ms_Dir, "Entry.cs"),
+                "using Dralevio.Common.Components;\n" +
+                "public static class Entry { public static void Activate(IServiceLocator ak_Locator) {\n" +
+                " ak_Locator.Register<string>(\"mortar ran\"); } }\n");
+            var ls_Bin = Path.GetDirectoryName(typeof(IComponent).Assembly.Location);
+            mk_Loader.AddComponent("Mortar", typeof(k_MortarCodeCompiler), new k_MortarCodeCompiler.k_Arguments
+            {
+                ms_CodeDirectory = ms_Dir,
+                ms_SourceFileFilter = "*.cs",
+                ms_OutputName = Path.Combine(ms_Dir, "Mortar.dll"),
+                ms_CompileSwitches = "-lib:" + ls_Bin,
+                ms_EntryPointType = "Entry",
+            });
+            mk_Loader.AddSet("S");
+            mk_Loader.AddComponentToSet("S", "Mortar");
+
+            mk_Loader.ActivateSet("S");
+            mk_Loader.ActivateSet("S");
+
+            Assert.Equal("mortar ran", mk_GST.Find<string>());
+            Assert.True(File.Exists(Path.Combine(ms_Dir, "Mortar.dll")));
+        }
         [Serializable]
         public class Payload
         {

@@ -94,7 +94,13 @@ namespace Dralevio.Common.Components
     
     public object FindService (Type ak_InterfaceType)
     {
-      // An unregistered type yields null.
+      // The table answers for itself, so a locator over it reaches it for registrations. An
+      // unregistered type yields null.
+      if (ak_InterfaceType == typeof (IGlobalServiceTable))
+      {
+        return this;
+      }
+
       object lk_Service;
       lock (mk_Dictionary)
       {

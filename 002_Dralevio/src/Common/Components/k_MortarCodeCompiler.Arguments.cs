@@ -36,8 +36,7 @@ namespace Dralevio.Common.Components
       public string ms_Log;
 
       /// <summary>
-      /// If the References element is absent this stays null, and the compiler's foreach over it
-      /// then throws.
+      /// Empty unless a References element lists assemblies.
       /// </summary>
       [XmlArray ("References")]
       [XmlArrayItem ("Reference")]
@@ -53,6 +52,7 @@ namespace Dralevio.Common.Components
         ms_SourceFileFilter = "*";
         ms_EntryPointName = "Activate";
         ms_CodeDirectory = @"$(AppPath)\Code\";
+        mk_References = new string [0];
       }
     }
   }

@@ -62,6 +62,11 @@ namespace Dralevio.Common.Components
 
     public override void Dispose ()
     {
+      // Without this, an ActivateSet after disposal would call the handler on cleared fields.
+      if (mk_EventBroker != null)
+      {
+        mk_EventBroker.RemoveHandler ("ActivateSet", OnAfterActivateSet);
+      }
       mk_OutputAssembly = null;
       mk_EventBroker = null;
       mk_Settings = null;

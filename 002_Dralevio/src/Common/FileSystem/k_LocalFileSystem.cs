@@ -30,6 +30,8 @@ namespace Dralevio.Common.FileSystem
 		/// part.
 		/// </summary>
 		private const FileAttributes				AttributesOnlyMask			= unchecked((FileAttributes) 0xFFF8FFEF);	// = ~(AllDirectoriesAndFilesMask)
+		// the drive letter separator; Mono reports '/' as Path.VolumeSeparatorChar
+		protected const char						VolumeSeparatorChar			= ':';
 
 
 		protected readonly k_LocalFilePropertyProvider mk_Provider;
@@ -417,7 +419,7 @@ namespace Dralevio.Common.FileSystem
 
 			// Rooted means it starts with a separator or has a volume letter, for example "\x" or
 			// "C:x". "C:x" counts as absolute even though it is drive-relative.
-			return ( as_Path.Length != 0 && as_Path[0] == Path.DirectorySeparatorChar ) || ( as_Path.Length >= 2 && as_Path[1] == Path.VolumeSeparatorChar );
+			return ( as_Path.Length != 0 && as_Path[0] == Path.DirectorySeparatorChar ) || ( as_Path.Length >= 2 && as_Path[1] == VolumeSeparatorChar );
 		}
 
 		public bool IsPathRoot(string as_Path)
@@ -427,7 +429,7 @@ namespace Dralevio.Common.FileSystem
 
 			// Matches "\", "C:" and "C:\", nothing longer.
 			return ( as_Path.Length == 1 && as_Path[0] == Path.DirectorySeparatorChar )
-				|| ( ( as_Path.Length == 2 || ( as_Path.Length == 3 && as_Path[2] == Path.DirectorySeparatorChar ) ) && as_Path[1] == Path.VolumeSeparatorChar );
+				|| ( ( as_Path.Length == 2 || ( as_Path.Length == 3 && as_Path[2] == Path.DirectorySeparatorChar ) ) && as_Path[1] == VolumeSeparatorChar );
 		}
 
 		public string GetFullPath(k_FileInfo ak_FileInfo)
@@ -744,8 +746,7 @@ namespace Dralevio.Common.FileSystem
 			as_DestPath	= IFileInfoExt.RemoveTrailingSeparator(this, as_DestPath);
 
 			IFileItem	lk_SrcPhysItem = mk_Provider.GetDirectory(GetPhysicalPath(as_SrcPath));
-			// This tests the source item's IsEmpty, not the destination.
-			if(!ab_Overwrite && !lk_SrcPhysItem.IsEmpty)
+			if(!ab_Overwrite && !mk_Provider.GetDirectory(GetPhysicalPath(as_DestPath)).IsEmpty)
 				throw new IOException("Directory " + as_DestPath + " already exists");
 
 			return _TryCopyMoveFileSystemInfo(lk_SrcPhysItem, as_SrcPath, GetPhysicalPath(as_DestPath), as_DestPath, ab_Move, ak_PreContinue, ak_PostContinue, ak_ErrorContinue, ak_Parameter);
@@ -848,10 +849,9 @@ namespace Dralevio.Common.FileSystem
 
 			public k_NameFilter(string as_NameFilter)
 			{
-				// Turns a wildcard pattern into a regular expression, for example "*.txt" becomes
-				// ".*\.txt". There are no anchors, so it matches anywhere in the name: "a.txt.bak"
-				// matches too. Other regex characters such as "+" or "(" are not escaped.
-				string	ls_RegEx = as_NameFilter.Replace(".", "\\.").Replace("*", ".*").Replace("?", ".");
+				// Turns a wildcard pattern into a regular expression for the whole name, for example
+				// "*.txt" becomes "^.*\.txt$".
+				string	ls_RegEx = "^" + Regex.Escape(as_NameFilter).Replace("\\*", ".*").Replace("\\?", ".") + "$";
 
 				mk_RegEx = new Regex(ls_RegEx, RegexOptions.IgnoreCase | RegexOptions.Singleline);
 			}

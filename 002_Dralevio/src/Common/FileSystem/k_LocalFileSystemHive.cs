@@ -58,7 +58,7 @@ namespace Dralevio.Common.FileSystem
       {
         return false;
       }
-      else if (as_Path.Length >= 2 && as_Path[1] == Path.VolumeSeparatorChar)
+      else if (as_Path.Length >= 2 && as_Path[1] == VolumeSeparatorChar)
       {
         throw new UnauthorizedAccessException("Access to requested path '" + as_Path + "' is denied");
       }
@@ -83,7 +83,7 @@ namespace Dralevio.Common.FileSystem
         // full path
         return EnsureWithinRoot(as_Path, as_Path);
       }
-      else if (as_Path.Length >= 2 && as_Path[1] == Path.VolumeSeparatorChar)
+      else if (as_Path.Length >= 2 && as_Path[1] == VolumeSeparatorChar)
       {
         throw new UnauthorizedAccessException("Access to requested path '" + as_Path + "' is denied");
       }

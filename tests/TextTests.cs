@@ -68,6 +68,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("K_MACRO_TEST", "v");
             lk_Map.EnableEnvironmentVars = true;
             Assert.Equal("/base-v", lk_Map.Expand("$(Root)-%K_MACRO_TEST%"));
+            Assert.Equal(new Dralevio.Common.k_EnvironmentDescription().AppDirectory + "/Code", lk_Map.Expand("$(AppPath)/Code"));
         }
 
         [Fact]

@@ -7,7 +7,9 @@ namespace Dralevio.Common.Text
     /// <summary>
     /// Maps macro names (case-insensitive) to resolvers. $(Name) asks the resolver of Name with a
     /// null parameter, $(Name:Parameter) with the text after the first colon. With
-    /// EnableEnvironmentVars, %VAR% environment variables are expanded as well.
+    /// EnableEnvironmentVars, a name no mapping knows is looked up as a variable of the
+    /// environment description ($(AppPath), $(Temp), ...), and %VAR% environment variables are
+    /// expanded as well.
     /// </summary>
     public class k_StringMacroMap : IStringMacroMap
     {
@@ -20,7 +22,13 @@ namespace Dralevio.Common.Text
 
         #endregion
 
-        public Boolean EnableEnvironmentVars { get; set; }
+        private IStringMacroResolver mk_EnvironmentResolver;
+
+        public Boolean EnableEnvironmentVars
+        {
+            get { return mk_EnvironmentResolver != null; }
+            set { mk_EnvironmentResolver = value ? new k_EnvironmentStringMacroResolver(new k_EnvironmentDescription()) : null; }
+        }
 
         /// <summary>
         /// A later mapping of the same name replaces the earlier one.
@@ -49,19 +57,7 @@ namespace Dralevio.Common.Text
 
         public Boolean IsExpandable(String as_Text)
         {
-            if (as_Text == null)
-                return false;
-
-            Int32 li_Start = 0, li_End;
-            String ls_Name, ls_Parameter;
-            while (FindMacro(as_Text, ref li_Start, out li_End, out ls_Name, out ls_Parameter))
-            {
-                if (mk_Resolvers.ContainsKey(ls_Name))
-                    return true;
-                li_Start = li_End + 1;
-            }
-
-            return EnableEnvironmentVars && Environment.ExpandEnvironmentVariables(as_Text) != as_Text;
+            return as_Text != null && Expand(as_Text) != as_Text;
         }
 
         #endregion
@@ -102,7 +98,13 @@ namespace Dralevio.Common.Text
             while (FindMacro(as_Text, ref li_Start, out li_End, out ls_Name, out ls_Parameter))
             {
                 lk_Result.Append(as_Text, li_Pos, li_Start - li_Pos);
-                if (mk_Resolvers.TryGetValue(ls_Name, out lk_Resolver) && lk_Resolver.Resolve(ls_Name, ls_Parameter, out ls_Value))
+                if (!mk_Resolvers.TryGetValue(ls_Name, out lk_Resolver) && mk_EnvironmentResolver != null && ls_Parameter == null)
+                {
+                    // Shorthand form: the environment resolver takes the variable name as parameter.
+                    lk_Resolver = mk_EnvironmentResolver;
+                    ls_Parameter = ls_Name;
+                }
+                if (lk_Resolver != null && lk_Resolver.Resolve(ls_Name, ls_Parameter, out ls_Value))
                     lk_Result.Append(ai_Depth > 0 ? Expand(ls_Value, ai_Depth - 1) : ls_Value);
                 else
                     lk_Result.Append(as_Text, li_Start, li_End + 1 - li_Start);

@@ -47,7 +47,8 @@ namespace Dralevio.Common.Text
             lk_MacroTable.EnableEnvironmentVars = mk_Settings.ExpandEnvironment;
 
             // Type.GetType with throwOnError true makes an unknown type name fail initialization
-            // instead of being skipped.
+            // instead of being skipped. The Resolvers list is optional.
+            if (mk_Settings.Resolvers != null)
             foreach (k_StringMacroResolverArgument lk_Resolver in mk_Settings.Resolvers)
             {
                 var lk_ResolverImpl = (IStringMacroResolver) Activator.CreateInstance(Type.GetType(lk_Resolver.Type, true));

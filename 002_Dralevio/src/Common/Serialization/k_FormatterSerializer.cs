@@ -55,8 +55,9 @@ namespace Dralevio.Common.Serialization
                 string ls_AssemblyName = ak_Args.Name;
                 AssemblyName lk_AssemblyName = new AssemblyName(ak_Args.Name);
 
+                // A resources name without a culture has a null CultureInfo.
                 if (lk_AssemblyName.Name.EndsWith(".resources") &&
-                    !lk_AssemblyName.CultureInfo.Name.EndsWith("neutral"))
+                    (lk_AssemblyName.CultureInfo == null || !lk_AssemblyName.CultureInfo.Name.EndsWith("neutral")))
                 {
                     return null;
                 }

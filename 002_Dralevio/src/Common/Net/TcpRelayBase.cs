@@ -85,7 +85,16 @@ namespace Dralevio.Common.Net
 
         void AcceptCompleted(IAsyncResult ar)
         {
-            Socket clientSocket = EndAcceptSocket(ar);
+            Socket clientSocket;
+            try
+            {
+                clientSocket = EndAcceptSocket(ar);
+            }
+            catch (ObjectDisposedException)
+            {
+                // the listener was stopped
+                return;
+            }
             // Configure new socket
             clientSocket.ReceiveBufferSize = BufferSize;
             clientSocket.SendBufferSize = BufferSize;

@@ -119,7 +119,16 @@ namespace Dralevio.Common.Net
         void AcceptCompleted(IAsyncResult ar)
         {
             // Get client socket
-            Socket clientSocket = EndAcceptSocket(ar);
+            Socket clientSocket;
+            try
+            {
+                clientSocket = EndAcceptSocket(ar);
+            }
+            catch (ObjectDisposedException)
+            {
+                // the listener was stopped
+                return;
+            }
             // Configure new socket
             clientSocket.ReceiveBufferSize = BufferSize;
             clientSocket.SendBufferSize = BufferSize;

@@ -4,6 +4,7 @@ using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using Dralevio.Collections.Specialized;
+using Dralevio.Common.Components;
 using Dralevio.Longinus.Common.ContentManagement;
 using Xunit;
 
@@ -160,6 +161,29 @@ namespace Tests
             Assert.Equal(k_ContentBodyReceiver.e_BlockState.Failed, lk_States[0]);
             Assert.Equal(k_ContentBodyReceiver.e_BlockState.Completed, lk_States[1]);
             Assert.Equal(k_ContentBodyReceiver.e_BlockState.Completed, lk_States[2]);
+        }
+
+        [Fact]
+        public void ComponentLoadedFromALoaderConfigServesASQLiteContentManager()
+        {
+            string ls_Storage = Path.Combine(ms_Dir, "store");
+            var lk_Loader = new k_ComponentLoader(null, new k_GlobalServiceTable());
+            lk_Loader.LoadConfiguration(new StringReader(
+                "<Loader.config xmlns='http://schemas.dralevio.com/Pcf/LoaderConfig/2006'><Components>" +
+                "<Component Id='Content' Type='" + typeof(k_DbContentManagerComponent).AssemblyQualifiedName + "'><Arguments>" +
+                "<ContentDbFullName>" + Path.Combine(ms_Dir, "c.db") + "</ContentDbFullName><StorageDirectory>" + ls_Storage +
+                "</StorageDirectory></Arguments></Component></Components>" +
+                "<ComponentSets><Set Id='Main'><Add Components='Content'/></Set></ComponentSets></Loader.config>"));
+            lk_Loader.ActivateSet("Main");
+            IComponent lk_Component = lk_Loader.GetActiveComponents("Main", false).Single();
+            var lk_Manager = (IContentManager)lk_Component.FindService(typeof(IContentManager));
+            lk_Manager.AddFile("a.bin", WriteFile("a.bin", 10), BlockSize);
+            Assert.True(lk_Manager.Contains("a.bin"));
+            Assert.Equal(Path.Combine(ls_Storage, "a.bin"), lk_Manager.ResolveFilePath("a.bin"));
+
+            // Leaving the set disposes the component, which closes the database.
+            lk_Loader.ActivateSet("WellKnownSet::Null");
+            Assert.ThrowsAny<Exception>(() => lk_Manager.Contains("a.bin"));
         }
     }
 }

@@ -43,7 +43,8 @@ namespace Tests
         public void LoaderConfigActivatesAndSwitchesSetsWithConfiguredComponents()
         {
             Environment.SetEnvironmentVariable("K_COMPONENT_TEST", "env");
-            mk_Loader.LoadConfiguration(new StringReader(
+            var ls_File = Path.Combine(ms_Dir, "test.loader.config");
+            File.WriteAllText(ls_File,
                 "<Loader.config xmlns='" + ms_Ns + "'><Components>" +
                 "<Component Id='Macros' Type='" + typeof(k_StringMacroMapComponent).AssemblyQualifiedName + "'><Arguments>" +
                 "<Resolvers><Resolver Name='Date' Type='" + typeof(k_DateTimeMacroResolver).AssemblyQualifiedName + "'/></Resolvers>" +
@@ -53,7 +54,8 @@ namespace Tests
                 "</Components><ComponentSets>" +
                 "<Set Id='Base'><Add Components='Macros'/></Set>" +
                 "<Set Id='Full'><Add Sets='Base' Components='Scheduler'/></Set>" +
-                "</ComponentSets></Loader.config>"));
+                "</ComponentSets></Loader.config>");
+            mk_Loader.LoadConfiguration(ls_File);
 
             mk_Loader.ActivateSet("Full");
             var lk_Map = mk_GST.GetStringMacroMap();

@@ -6,6 +6,9 @@ using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.Text;
+using Dralevio.Common;
+using Dralevio.Common.Components;
+using Dralevio.Configuration;
 using Dralevio.Longinus.Common.WcfHost;
 using Xunit;
 
@@ -61,12 +64,18 @@ namespace Tests
         private readonly int mi_Port;
         private readonly k_WcfHost mk_Host;
 
-        public WcfTests()
+        private static int FreePort()
         {
             var lk_Listener = new TcpListener(IPAddress.Loopback, 0);
             lk_Listener.Start();
-            mi_Port = ((IPEndPoint)lk_Listener.LocalEndpoint).Port;
+            var li_Port = ((IPEndPoint)lk_Listener.LocalEndpoint).Port;
             lk_Listener.Stop();
+            return li_Port;
+        }
+
+        public WcfTests()
+        {
+            mi_Port = FreePort();
 
             // HTTP only, no pipe: the internal directory service then has no active binding.
             mk_Host = new k_WcfHost(new k_WcfHostArguments
@@ -150,6 +159,56 @@ namespace Tests
                 Assert.Contains("\"Type\":\"" + as_Type + "\"", ls_Body);
                 Assert.Contains("\"SourceClass\":\"Tests.k_CalcService\"", ls_Body);
             }
+        }
+
+        [Fact]
+        public void HostComponentStartsFromLoaderConfigWithHttpBindingFromConfiguration()
+        {
+            var ls_Dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(ls_Dir);
+            var ls_File = Path.Combine(ls_Dir, "app.config");
+            var li_Port = FreePort();
+            File.WriteAllText(ls_File, "<Settings><Http Port='" + li_Port + "' Address='127.0.0.1'/></Settings>");
+            var lk_GST = new k_GlobalServiceTable();
+            var lk_Broker = new k_EventBroker();
+            lk_GST.RegisterService(lk_Broker, typeof(IEventBroker));
+            var lk_Loader = new k_ComponentLoader(lk_Broker, lk_GST);
+            lk_Loader.LoadConfiguration(new StringReader(
+                "<Loader.config xmlns='http://schemas.dralevio.com/Pcf/LoaderConfig/2006'><Components>" +
+                "<Component Id='Wcf' Type='" + typeof(k_WcfHostComponent).AssemblyQualifiedName + "'><Arguments>" +
+                "<HostBaseName>Comp</HostBaseName><HttpBinding ConfigurationName='App' ConfigurationPath='Settings/Http'/>" +
+                "</Arguments></Component></Components></Loader.config>"));
+            lk_Loader.AddComponent("Cfg", typeof(k_ConfigurationManagerComponent), new k_ConfigurationManagerComponent.k_Arguments
+            {
+                mk_Configurations = new[] { new k_ConfigurationManagerComponent.r_ConfigurationArguments
+                {
+                    ms_Name = "App",
+                    mk_Elements = new[] { new r_ElementArguments { ms_Path = "Settings/Http", ms_TypeName = typeof(k_HttpBindingArguments).AssemblyQualifiedName } },
+                    mk_Readers = new[] { new k_ConfigurationManagerComponent.k_ReaderArguments { ms_Parameters = ls_File } }
+                } }
+            });
+            lk_Loader.AddSet("S");
+            lk_Loader.AddComponentToSet("S", "Cfg");
+            lk_Loader.AddComponentToSet("S", "Wcf");
+            try
+            {
+                lk_Loader.ActivateSet("S");
+                lk_GST.FindThrow<IWcfHost>().AddHostAndService<ICalcService>(new k_CalcService(), "Calc", new k_ServiceConfig
+                {
+                    HttpSecurityMode = WebHttpSecurityMode.None
+                });
+
+                using (var lk_Response = Send((HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + li_Port + "/Comp/Calc/echo?text=x")))
+                {
+                    Assert.Equal("\"X\"", Body(lk_Response));
+                }
+            }
+            finally
+            {
+                lk_Loader.ActivateSet("WellKnownSet::Null");
+                Directory.Delete(ls_Dir, true);
+            }
+            Assert.Null(lk_GST.Find<IWcfHost>());
         }
     }
 }

@@ -11,6 +11,8 @@ using Xunit;
 
 namespace Tests
 {
+    // Both hold the process-wide certificate callback, so they do not run at the same time.
+    [Collection("ServicePointManager callback")]
     public class ExampleTests
     {
         [Fact]
@@ -21,12 +23,12 @@ namespace Tests
             {
                 IServiceLocator lk_Locator = lk_Loader.ServiceLocator;
 
-                Assert.Equal(7, lk_Loader.ActiveComponents.Length);
+                Assert.Equal(8, lk_Loader.ActiveComponents.Length);
                 Assert.NotNull(lk_Locator.Find<IConfigurationManager>());
                 Assert.NotNull(lk_Locator.Find<IStringMacroMap>());
                 Assert.NotNull(lk_Locator.Find<IScheduler>());
                 Assert.NotNull(lk_Locator.Find<IContentManager>());
-                //WCF
+                Assert.NotNull(lk_Locator.Find<IWcfHost>());
                 Assert.NotNull(lk_Locator.Find<IPortHelper>());
                 Assert.NotNull(System.Net.ServicePointManager.ServerCertificateValidationCallback);
                 Assert.True(File.Exists(Path.Combine(lk_Locator.EnsureEnvironmentDescription().AppDirectory, "Example.Code.dll")));

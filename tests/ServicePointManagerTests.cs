@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("ServicePointManager callback")]
     public class ServicePointManagerTests
     {
         private static IComponent Create()

@@ -29,6 +29,7 @@ namespace Tests
         public ComponentTests()
         {
             Directory.CreateDirectory(ms_Dir);
+            mk_GST.RegisterService(mk_GST, typeof(IGlobalServiceTable));
             mk_GST.RegisterService(mk_Broker, typeof(IEventBroker));
             mk_Loader = new k_ComponentLoader(mk_Broker, mk_GST);
         }

@@ -171,6 +171,7 @@ namespace Tests
             File.WriteAllText(ls_File, "<Settings><Http Port='" + li_Port + "' Address='127.0.0.1'/></Settings>");
             var lk_GST = new k_GlobalServiceTable();
             var lk_Broker = new k_EventBroker();
+            lk_GST.RegisterService(lk_GST, typeof(IGlobalServiceTable));
             lk_GST.RegisterService(lk_Broker, typeof(IEventBroker));
             var lk_Loader = new k_ComponentLoader(lk_Broker, lk_GST);
             lk_Loader.LoadConfiguration(new StringReader(

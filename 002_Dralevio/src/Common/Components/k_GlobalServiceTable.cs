@@ -94,13 +94,7 @@ namespace Dralevio.Common.Components
     
     public object FindService (Type ak_InterfaceType)
     {
-      // The table answers for itself, so a locator over it reaches it for registrations. An
-      // unregistered type yields null.
-      if (ak_InterfaceType == typeof (IGlobalServiceTable))
-      {
-        return this;
-      }
-
+      // An unregistered type yields null.
       object lk_Service;
       lock (mk_Dictionary)
       {

@@ -43,8 +43,13 @@ namespace Dralevio.Common
                 // If an entry of the same priority sits just before the insertion point, the
                 // handler is appended to its delegate. This keeps one entry per priority and runs
                 // same-priority handlers in the order they were added.
+                // A list is never changed while it may be fired: an insertion goes into a copy.
                 if (insertIndex == 0 || eventList[insertIndex - 1].Priority != entryPriority)
+                {
+                    eventList = new List<EventEntry>(eventList);
                     eventList.Insert(insertIndex, new EventEntry(handler, entryPriority, isAsynchronous));
+                    _events[eventName] = eventList;
+                }
                 else
                     eventList[insertIndex - 1].Handler = Delegate.Combine(eventList[insertIndex - 1].Handler, handler);
             }
@@ -65,6 +70,9 @@ namespace Dralevio.Common
             if (!_events.TryGetValue(eventName, out var eventList))
                 return;
 
+            // Entries are removed from a copy, so a fire that is iterating the old list goes on.
+            eventList = new List<EventEntry>(eventList);
+            _events[eventName] = eventList;
             for (var i = 0; i < eventList.Count; i++)
             {
                 var eventEntry = eventList[i];
@@ -226,15 +234,16 @@ namespace Dralevio.Common
 
         /// <summary>
         /// Runs entries highest priority first. Synchronous handlers run on the calling thread, and
-        /// an exception from one stops the remaining entries. The entries are copied first, so a
-        /// handler may add or remove handlers, itself included, while the event is fired.
+        /// an exception from one stops the remaining entries. Adding and removing replace the list
+        /// instead of changing it, so a handler may add or remove handlers, itself included, while
+        /// the event is fired.
         /// </summary>
         public void FireEvent(String eventName, Object sender, EventArgs eventArgs)
         {
             if (!_events.TryGetValue(eventName, out var eventList))
                 return;
 
-            foreach (var eventEntry in eventList.ToArray())
+            foreach (var eventEntry in eventList)
             {
                 if (!eventEntry.Asynchronous)
                     ((EventHandler)eventEntry.Handler)(sender, eventArgs);
@@ -252,7 +261,7 @@ namespace Dralevio.Common
             if (!_events.TryGetValue(eventName, out var eventList))
                 return;
 
-            foreach (var eventEntry in eventList.ToArray())
+            foreach (var eventEntry in eventList)
             {
                 if (!eventEntry.Asynchronous)
                     ((Action<T>)eventEntry.Handler)(value);
@@ -266,7 +275,7 @@ namespace Dralevio.Common
             if (!_events.TryGetValue(eventName, out var eventList))
                 return;
 
-            foreach (var eventEntry in eventList.ToArray())
+            foreach (var eventEntry in eventList)
             {
                 if (!eventEntry.Asynchronous)
                     ((Action<T1, T2>)eventEntry.Handler)(value1, value2);
@@ -280,7 +289,7 @@ namespace Dralevio.Common
             if (!_events.TryGetValue(eventName, out var eventList))
                 return;
 
-            foreach (var eventEntry in eventList.ToArray())
+            foreach (var eventEntry in eventList)
             {
                 if (!eventEntry.Asynchronous)
                     ((Action<T1, T2, T3>)eventEntry.Handler)(value1, value2, value3);
@@ -294,7 +303,7 @@ namespace Dralevio.Common
             if (!_events.TryGetValue(eventName, out var eventList))
                 return;
 
-            foreach (var eventEntry in eventList.ToArray())
+            foreach (var eventEntry in eventList)
             {
                 if (!eventEntry.Asynchronous)
                     ((Action<T1, T2, T3, T4>)eventEntry.Handler)(value1, value2, value3, value4);
@@ -308,7 +317,7 @@ namespace Dralevio.Common
             if (!_events.TryGetValue(eventName, out var eventList))
                 return;
 
-            foreach (var eventEntry in eventList.ToArray())
+            foreach (var eventEntry in eventList)
             {
                 if (!eventEntry.Asynchronous)
                     ((Action<T1, T2, T3, T4, T5>)eventEntry.Handler)(value1, value2, value3, value4, value5);
@@ -322,7 +331,7 @@ namespace Dralevio.Common
             if (!_events.TryGetValue(eventName, out var eventList))
                 return;
 
-            foreach (var eventEntry in eventList.ToArray())
+            foreach (var eventEntry in eventList)
             {
                 if (!eventEntry.Asynchronous)
                     ((Action<T1, T2, T3, T4, T5, T6>)eventEntry.Handler)(value1, value2, value3, value4, value5, value6);
@@ -336,7 +345,7 @@ namespace Dralevio.Common
             if (!_events.TryGetValue(eventName, out var eventList))
                 return;
 
-            foreach (var eventEntry in eventList.ToArray())
+            foreach (var eventEntry in eventList)
             {
                 if (!eventEntry.Asynchronous)
                     ((Action<T1, T2, T3, T4, T5, T6, T7>)eventEntry.Handler)(value1, value2, value3, value4, value5, value6, value7);

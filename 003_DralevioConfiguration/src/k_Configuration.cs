@@ -170,7 +170,8 @@ namespace Dralevio.Configuration
             }
 
             lk_Value = Activator.CreateInstance(ak_Type);
-            foreach (PropertyInfo lk_Property in ak_Type.GetProperties())
+            PropertyInfo[] lk_Properties = ak_Type.GetProperties();
+            foreach (PropertyInfo lk_Property in lk_Properties)
             {
                 ConfigurationPropertyAttribute lk_Attribute = lk_Property.GetCustomAttribute<ConfigurationPropertyAttribute>();
                 if (lk_Attribute != null && lk_Attribute.DefaultValue != null)
@@ -180,11 +181,12 @@ namespace Dralevio.Configuration
             ak_Reader.MoveToNext();
             while (ak_Reader.Type == e_ConfigurationNodeType.Element)
             {
-                PropertyInfo lk_Property = ak_Type.GetProperties().FirstOrDefault(p => NameOf(p) == ak_Reader.Name);
+                PropertyInfo lk_Property = lk_Properties.FirstOrDefault(p => NameOf(p) == ak_Reader.Name);
+                ConfigurationListAttribute lk_List = lk_Property == null ? null : lk_Property.GetCustomAttribute<ConfigurationListAttribute>();
                 if (lk_Property == null)
                     ak_Reader.Skip();
-                else if (lk_Property.GetCustomAttribute<ConfigurationListAttribute>() != null)
-                    lk_Property.SetValue(lk_Value, ReadList(ak_Reader, lk_Property.PropertyType.GetElementType(), lk_Property.GetCustomAttribute<ConfigurationListAttribute>().ItemName));
+                else if (lk_List != null)
+                    lk_Property.SetValue(lk_Value, ReadList(ak_Reader, lk_Property.PropertyType.GetElementType(), lk_List.ItemName));
                 else
                     lk_Property.SetValue(lk_Value, ReadValue(ak_Reader, lk_Property.PropertyType));
             }
@@ -214,10 +216,10 @@ namespace Dralevio.Configuration
         private static void WriteMembers(IConfigurationElementWriter ak_Writer, object ak_Element)
         {
             PropertyInfo[] lk_Properties = ak_Element.GetType().GetProperties().Where(p => NameOf(p) != null && p.GetValue(ak_Element) != null).ToArray();
-            foreach (PropertyInfo lk_Property in lk_Properties.Where(p => !IsElement(p.PropertyType) && p.GetCustomAttribute<ConfigurationListAttribute>() == null))
-                ak_Writer.WriteElement(NameOf(lk_Property), PlainValue(lk_Property.GetValue(ak_Element)));
+            foreach (PropertyInfo lk_Property in lk_Properties.Where(p => !IsNested(p)))
+                ak_Writer.WriteElement(NameOf(lk_Property), lk_Property.GetValue(ak_Element));
 
-            foreach (PropertyInfo lk_Property in lk_Properties.Where(p => IsElement(p.PropertyType) || p.GetCustomAttribute<ConfigurationListAttribute>() != null))
+            foreach (PropertyInfo lk_Property in lk_Properties.Where(IsNested))
             {
                 ConfigurationListAttribute lk_List = lk_Property.GetCustomAttribute<ConfigurationListAttribute>();
                 ak_Writer.WriteStartElement(NameOf(lk_Property));
@@ -231,7 +233,7 @@ namespace Dralevio.Configuration
                         if (IsElement(lk_Item.GetType()))
                             WriteMembers(ak_Writer, lk_Item);
                         else
-                            ak_Writer.WriteElement("", PlainValue(lk_Item));
+                            ak_Writer.WriteElement("", lk_Item);
                         ak_Writer.WriteEndElement();
                     }
                 }
@@ -240,11 +242,11 @@ namespace Dralevio.Configuration
         }
 
         /// <summary>
-        /// XmlWriter.WriteValue takes no enumerations, so they are written by name.
+        /// A nested element or a list, written as child elements after the plain values.
         /// </summary>
-        private static object PlainValue(object ak_Value)
+        private static bool IsNested(PropertyInfo ak_Property)
         {
-            return ak_Value is Enum ? ak_Value.ToString() : ak_Value;
+            return IsElement(ak_Property.PropertyType) || ak_Property.GetCustomAttribute<ConfigurationListAttribute>() != null;
         }
 
         private static bool IsElement(Type ak_Type)

@@ -82,6 +82,10 @@ namespace Dralevio.Configuration.ReaderWriter
 
         public bool WriteElement(string as_Name, object ak_Object)
         {
+            // XmlWriter.WriteValue takes no enumerations, so they are written by name.
+            if (ak_Object is Enum)
+                ak_Object = ak_Object.ToString();
+
             // An empty name writes the value as element text. It is used only for a deferred value
             // inside its own child element.
             if (as_Name == "")

@@ -66,7 +66,6 @@ namespace Dralevio.Longinus.Common.Applications
 				var valueAttr = diffNode.Attributes["Value"];
 				if(valueAttr != null) {
 					var valueNode = GetValueChildNode(outputNode);
-					if(valueNode == null) throw new InvalidDataException("Could not assign value '"+valueAttr.Value+"' to node '"+xPath+"'");
 					// Add appends to the existing text; other edits replace it.
 					if(diffNodeName != "Add") valueNode.Value = valueAttr.Value;
 					else valueNode.Value = valueNode.Value + valueAttr.Value;

@@ -346,12 +346,9 @@ namespace Dralevio.Longinus.Common.WcfHost
 
                 lk_EndpointInfo.Value.ActiveBindings = le_ActiveBindings;
 
-                if (lk_ServiceEndpoint != null)
-                {
-                    lk_ServiceEndpoint.Contract.Behaviors.Add(new k_ContractBehavior(ak_ServiceHost.Type, ak_ServiceHost.ConstructorParameters));
-                }
-
                 if (lk_ServiceEndpoint == null) continue; // no active binding for this service
+
+                lk_ServiceEndpoint.Contract.Behaviors.Add(new k_ContractBehavior(ak_ServiceHost.Type, ak_ServiceHost.ConstructorParameters));
 
                 foreach (var lk_Operation in lk_ServiceEndpoint.Contract.Operations)
                 {

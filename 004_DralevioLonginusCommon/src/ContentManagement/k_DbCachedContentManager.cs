@@ -184,7 +184,7 @@ namespace Dralevio.Longinus.Common.ContentManagement
 				}
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			base.Dispose();
 			if (mk_LastInfoList != null)

@@ -374,7 +374,10 @@ namespace Dralevio.Longinus.Common.ContentManagement
 			return Path.GetFullPath(as_Ri);
 		}
 
-		public void Dispose()
+		/// <summary>
+		/// Virtual, so that a manager disposed through this type closes what its subclass holds.
+		/// </summary>
+		public virtual void Dispose()
 		{
 		}
 	}

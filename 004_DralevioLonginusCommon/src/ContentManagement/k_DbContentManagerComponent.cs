@@ -87,8 +87,7 @@ namespace Dralevio.Longinus.Common.ContentManagement
             // Nulling the field makes a second Dispose a no-op.
             if (mk_DbContentManager != null)
             {
-                // Through IDisposable, which the concrete managers implement anew; the base Dispose is empty.
-                ((IDisposable)mk_DbContentManager).Dispose();
+                mk_DbContentManager.Dispose();
                 mk_DbContentManager = null;
             }
         }

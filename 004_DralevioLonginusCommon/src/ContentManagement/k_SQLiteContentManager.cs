@@ -175,7 +175,7 @@ namespace Dralevio.Longinus.Common.ContentManagement {
 			return lk_DbCommand;
 		}
 		k_DbSharedConnectionSource mk_SharedConnectionSource;
-		public void Dispose() {
+		public override void Dispose() {
 			mk_SharedConnectionSource.Dispose();
 		}
 	}

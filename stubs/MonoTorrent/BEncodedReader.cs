@@ -22,11 +22,7 @@ namespace MonoTorrent
 
     public object Read()
     {
-      if (mi_Pos >= mk_Data.Length)
-      {
-        throw new FormatException("Unexpected end of bencoded data.");
-      }
-      byte lb_Token = mk_Data[mi_Pos];
+      byte lb_Token = Peek();
       if (lb_Token == 'd')
       {
         ++mi_Pos;

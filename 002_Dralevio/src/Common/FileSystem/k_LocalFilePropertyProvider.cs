@@ -13,14 +13,17 @@ namespace Dralevio.Common.FileSystem
 	{
 		public static readonly k_LocalFilePropertyProvider Default = new k_LocalFilePropertyProvider();
 
-		// the entry at the path, which must exist
+		// the entry at the path, which must exist; the info keeps what its Exists test read
 		private static FileSystemInfo GetInfo(string as_PhysPath)
 		{
-			if (Directory.Exists(as_PhysPath))
-				return new DirectoryInfo(as_PhysPath);
-			if (File.Exists(as_PhysPath))
-				return new FileInfo(as_PhysPath);
-			throw new FileNotFoundException("Could not find '" + as_PhysPath + "'.", as_PhysPath);
+			FileSystemInfo lk_Info = new FileInfo(as_PhysPath);
+			if (!lk_Info.Exists)
+			{
+				lk_Info = new DirectoryInfo(as_PhysPath);
+				if (!lk_Info.Exists)
+					throw new FileNotFoundException("Could not find '" + as_PhysPath + "'.", as_PhysPath);
+			}
+			return lk_Info;
 		}
 
 		/// <summary>

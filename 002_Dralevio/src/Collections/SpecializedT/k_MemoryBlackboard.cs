@@ -28,19 +28,16 @@ namespace Dralevio.Collections.SpecializedT
 
         #region Store access (callers hold the lock)
 
+        private static readonly Dictionary<string, KeyValuePair<long, r_Expirable>> mk_NoEntries = new Dictionary<string, KeyValuePair<long, r_Expirable>>();
+
+        /// <summary>
+        /// The entries of the id; an id never written gives an empty set that is not stored, so
+        /// only Write adds an id to the store.
+        /// </summary>
         private Dictionary<string, KeyValuePair<long, r_Expirable>> GetEntries( int ai_Id )
         {
             Dictionary<string, KeyValuePair<long, r_Expirable>> lk_Entries;
-            if( !mk_Store.mk_Boards.TryGetValue( ai_Id, out lk_Entries ) )
-                mk_Store.mk_Boards[ ai_Id ] = lk_Entries = new Dictionary<string, KeyValuePair<long, r_Expirable>>();
-            return lk_Entries;
-        }
-
-        private static bool IsMatch( string as_Key, string as_Pattern )
-        {
-            return as_Pattern.EndsWith( "*", StringComparison.Ordinal )
-                ? as_Key.StartsWith( as_Pattern.Substring( 0, as_Pattern.Length - 1 ), StringComparison.Ordinal )
-                : as_Key == as_Pattern;
+            return mk_Store.mk_Boards.TryGetValue( ai_Id, out lk_Entries ) ? lk_Entries : mk_NoEntries;
         }
 
         /// <summary>
@@ -62,7 +59,10 @@ namespace Dralevio.Collections.SpecializedT
 
         private List<KeyValuePair<string, r_Expirable>> Find( int ai_Id, string as_KeySearchPattern )
         {
-            return Find( ai_Id, ( as_Key, ar_Entry ) => IsMatch( as_Key, as_KeySearchPattern ), false );
+            // A trailing '*' matches every key that starts with the rest of the pattern.
+            bool lb_Wildcard = as_KeySearchPattern.EndsWith( "*", StringComparison.Ordinal );
+            string ls_Stem = lb_Wildcard ? as_KeySearchPattern.Substring( 0, as_KeySearchPattern.Length - 1 ) : as_KeySearchPattern;
+            return Find( ai_Id, ( as_Key, ar_Entry ) => lb_Wildcard ? as_Key.StartsWith( ls_Stem, StringComparison.Ordinal ) : as_Key == ls_Stem, false );
         }
 
         private bool TryGet( int ai_Id, string as_Key, out r_Expirable ar_Item )
@@ -81,16 +81,19 @@ namespace Dralevio.Collections.SpecializedT
         /// </summary>
         private bool Write( int ai_Id, string as_Key, r_Expirable ar_Item )
         {
-            r_Expirable lr_Old;
             var lk_Entries = GetEntries( ai_Id );
+            var ls_Key = ms_Prefix + as_Key;
             if( ar_Item.Value == null )
             {
-                if( !TryGet( ai_Id, as_Key, out lr_Old ) )
+                KeyValuePair<long, r_Expirable> lk_Old;
+                if( !lk_Entries.TryGetValue( ls_Key, out lk_Old ) || lk_Old.Value.Value == null )
                     return false;
                 if( !mb_Tracked )
-                    return lk_Entries.Remove( ms_Prefix + as_Key );
+                    return lk_Entries.Remove( ls_Key );
             }
-            lk_Entries[ ms_Prefix + as_Key ] = new KeyValuePair<long, r_Expirable>( ++mk_Store.ml_Version, ar_Item );
+            if( lk_Entries == mk_NoEntries )
+                mk_Store.mk_Boards[ ai_Id ] = lk_Entries = new Dictionary<string, KeyValuePair<long, r_Expirable>>();
+            lk_Entries[ ls_Key ] = new KeyValuePair<long, r_Expirable>( ++mk_Store.ml_Version, ar_Item );
             return true;
         }
 

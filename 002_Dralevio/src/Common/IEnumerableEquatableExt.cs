@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Dralevio.Common
 {
@@ -18,20 +19,7 @@ namespace Dralevio.Common
 			if (left == null || right == null)
 				return false;
 
-			using (var leftEnum = left.GetEnumerator())
-			using (var rightEnum = right.GetEnumerator())
-			{
-				for (;;)
-				{
-					bool leftResult = leftEnum.MoveNext();
-					if (leftResult != rightEnum.MoveNext())
-						return false;
-					if (!leftResult)
-						return true;
-					if (!EqualityComparer<T>.Default.Equals(leftEnum.Current, rightEnum.Current))
-						return false;
-				}
-			}
+			return left.SequenceEqual(right);
 		}
 	}
 }

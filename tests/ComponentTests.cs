@@ -161,6 +161,21 @@ namespace Tests
         }
 
         [Fact]
+        public void EventBrokerFireGoesOnWhenAHandlerRemovesAnotherOfTheSameEvent()
+        {
+            var lk_Broker = new k_EventBroker();
+            var lk_Order = new List<string>();
+            EventHandler lk_Medium = (s, e) => lk_Order.Add("medium");
+            lk_Broker.AddHandler("E", (s, e) => { lk_Order.Add("high"); lk_Broker.RemoveHandler("E", lk_Medium); }, e_EventHandlerPriority.High, false);
+            lk_Broker.AddHandler("E", lk_Medium);
+            lk_Broker.AddHandler("E", (s, e) => lk_Order.Add("low"), e_EventHandlerPriority.Low, false);
+
+            lk_Broker.FireEvent("E", this, EventArgs.Empty);
+            lk_Broker.FireEvent("E", this, EventArgs.Empty);
+            Assert.Equal(new[] { "high", "medium", "low", "high", "low" }, lk_Order);
+        }
+
+        [Fact]
         public void SchedulerRunsOneTimeEventOnceAndPeriodicEventRepeatedly()
         {
             var lk_Scheduler = new k_Scheduler();

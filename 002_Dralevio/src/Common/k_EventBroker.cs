@@ -43,15 +43,14 @@ namespace Dralevio.Common
                 // If an entry of the same priority sits just before the insertion point, the
                 // handler is appended to its delegate. This keeps one entry per priority and runs
                 // same-priority handlers in the order they were added.
-                // A list is never changed while it may be fired: an insertion goes into a copy.
+                // A list is never changed while it may be fired: an insertion or a combined entry
+                // goes into a copy.
+                eventList = new List<EventEntry>(eventList);
+                _events[eventName] = eventList;
                 if (insertIndex == 0 || eventList[insertIndex - 1].Priority != entryPriority)
-                {
-                    eventList = new List<EventEntry>(eventList);
                     eventList.Insert(insertIndex, new EventEntry(handler, entryPriority, isAsynchronous));
-                    _events[eventName] = eventList;
-                }
                 else
-                    eventList[insertIndex - 1].Handler = Delegate.Combine(eventList[insertIndex - 1].Handler, handler);
+                    eventList[insertIndex - 1] = new EventEntry(Delegate.Combine(eventList[insertIndex - 1].Handler, handler), entryPriority, isAsynchronous);
             }
             else
             {
@@ -70,17 +69,20 @@ namespace Dralevio.Common
             if (!_events.TryGetValue(eventName, out var eventList))
                 return;
 
-            // Entries are removed from a copy, so a fire that is iterating the old list goes on.
+            // Entries are replaced or removed in a copy, so a fire that is iterating the old list
+            // goes on over the handlers it started with.
             eventList = new List<EventEntry>(eventList);
             _events[eventName] = eventList;
             for (var i = 0; i < eventList.Count; i++)
             {
                 var eventEntry = eventList[i];
-                eventEntry.Handler = Delegate.Remove(eventEntry.Handler, handler);
+                var remainingHandler = Delegate.Remove(eventEntry.Handler, handler);
                 // The entry is now empty. Stepping i back revisits the index that the next entry
                 // shifted into.
-                if (eventEntry.Handler == null)
+                if (remainingHandler == null)
                     eventList.RemoveAt(i--);
+                else
+                    eventList[i] = new EventEntry(remainingHandler, eventEntry.Priority, eventEntry.Asynchronous);
             }
 
             // Dropping the empty list makes FireEvent return early for this name, just as for a
@@ -91,10 +93,7 @@ namespace Dralevio.Common
 
         private class EventEntry
         {
-            /// <summary>
-            /// Not readonly because Combine and Remove replace the delegate in place.
-            /// </summary>
-            internal Delegate Handler;
+            internal readonly Delegate Handler;
             internal readonly Int16 Priority;
             internal readonly Boolean Asynchronous;
 

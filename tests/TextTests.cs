@@ -40,6 +40,32 @@ namespace Tests
         }
 
         [Fact]
+        public void StringTableFilesALinkedFileUnderItsLocale()
+        {
+            var ls_Dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(ls_Dir);
+            try
+            {
+                var ls_File = Path.Combine(ls_Dir, "test.strings.xml");
+                File.WriteAllText(ls_File,
+                    "<Strings><Locale Lcid='1033'><String Id='1'>Hello</String></Locale>" +
+                    "<Locale Lcid='1031'><String Id='1'>Hallo</String></Locale>" +
+                    "<Locale Lcid='1034' Src='es.strings.xml'/></Strings>");
+                File.WriteAllText(Path.Combine(ls_Dir, "es.strings.xml"),
+                    "<Strings><String Id='5'>Adios</String></Strings>");
+                var lk_Table = new k_StringTable(1033);
+                lk_Table.AddLoader(new k_XmlStringLoader(ls_File));
+
+                Assert.Equal("Adios", lk_Table[5, 1034]);
+                Assert.Equal("Missing String [ID: 5]", lk_Table[5, 1031]);
+            }
+            finally
+            {
+                Directory.Delete(ls_Dir, true);
+            }
+        }
+
+        [Fact]
         public void StringTableExpandsMacrosOfExpandableStrings()
         {
             var lk_Map = new k_StringMacroMap();

@@ -262,23 +262,25 @@ namespace Dralevio.Common.Text
     }
 
     /// <summary>
-    /// Returns the Src values of Locale and Meta elements, relative to the main file's directory.
-    /// Files found this way are read, but links inside them are not followed.
+    /// Returns the Src values of Locale and Meta elements, relative to the main file's directory,
+    /// each with the Lcid that the strings of that file are filed under: the linking Locale's, or
+    /// language neutral for Meta. Files found this way are read, but links inside them are not
+    /// followed.
     /// </summary>
-    private IEnumerable<string> LoadStringFile(string as_File)
+    private IEnumerable<KeyValuePair<string, int>> LoadStringFile(string as_File, int ai_FileLcid)
     {
-      List<string> lk_Files = new List<string>();
+      List<KeyValuePair<string, int>> lk_Files = new List<KeyValuePair<string, int>>();
       using (XmlTextReader lk_Reader = new XmlTextReader(as_File))
       {
         // No resolver is set, so external DTDs and entities are not fetched while parsing.
         lk_Reader.XmlResolver = null;
         string ls_Src = string.Empty;
-        // Strings outside any Locale are language neutral.
-        mi_Lcid = UInt16.MaxValue;
+        // Strings outside any Locale take the file's Lcid, language neutral for the main file.
+        mi_Lcid = ai_FileLcid;
         while (lk_Reader.Read())
         {
           if (lk_Reader.NodeType == XmlNodeType.EndElement && lk_Reader.Name == "Locale")
-            mi_Lcid = UInt16.MaxValue;
+            mi_Lcid = ai_FileLcid;
           if (lk_Reader.NodeType == XmlNodeType.Element)
           {
             switch (lk_Reader.Name)
@@ -289,12 +291,12 @@ namespace Dralevio.Common.Text
               case "Locale":
                 bool lb_Empty = lk_Reader.IsEmptyElement;
                 ls_Src = ReadLocales(lk_Reader);
-                if (lb_Empty)
-                  mi_Lcid = UInt16.MaxValue;
                 if (ls_Src.Length > 0)
                 {
-                  lk_Files.Add(ls_Src);
+                  lk_Files.Add(new KeyValuePair<string, int>(ls_Src, mi_Lcid));
                 }
+                if (lb_Empty)
+                  mi_Lcid = ai_FileLcid;
                 break;
               case "String":
                 ReadString(lk_Reader);
@@ -306,7 +308,7 @@ namespace Dralevio.Common.Text
                 ls_Src = ReadMeta(lk_Reader);
                 if (ls_Src.Length > 0)
                 {
-                  lk_Files.Add(ls_Src);
+                  lk_Files.Add(new KeyValuePair<string, int>(ls_Src, UInt16.MaxValue));
                 }
                 break;
               case "MetaInfo":
@@ -324,10 +326,10 @@ namespace Dralevio.Common.Text
     {
       string ls_Path = Path.GetDirectoryName(as_File);
       // iterate locales, loads localized string files
-      foreach (string ls_File in LoadStringFile(as_File))
+      foreach (KeyValuePair<string, int> lk_File in LoadStringFile(as_File, UInt16.MaxValue))
       {
-        string ls_SubFile = Path.Combine(ls_Path, ls_File);
-        LoadStringFile(ls_SubFile);
+        string ls_SubFile = Path.Combine(ls_Path, lk_File.Key);
+        LoadStringFile(ls_SubFile, lk_File.Value);
       }
       // A failure to read the probed meta file is only traced. Errors in the main or linked files
       // propagate to the caller. Attributes from the Strings element stay set across later calls
@@ -337,7 +339,7 @@ namespace Dralevio.Common.Text
         try
         {
           string ls_MetaFile = Path.Combine(ls_Path, ms_Basename + ".meta");
-          LoadStringFile(ls_MetaFile);
+          LoadStringFile(ls_MetaFile, UInt16.MaxValue);
         }
         catch (Exception lk_Exception)
         {

@@ -6,8 +6,9 @@ using System.Threading;
 namespace Dralevio.Common.Collections.Generic
 {
   //------------------------------------------------------------------------------------------------
-  // Stack that does not employ locks. Push, PushLast and Pop are atomic on the first item
-  // in the collection (stack.Peek).
+  // Stack that does not employ locks. Push and Pop are atomic on the first item in the
+  // collection (stack.Peek). PushLast appends atomically onto the node it finds last, but an item
+  // appended onto a node that another thread pops at that moment is lost.
   //
   // Indexed access, Insert, RemoveAt and Remove are not atomic; while they run, other threads
   // may see a state where 'this[0]' and 'this[1]' are stale.
@@ -70,14 +71,16 @@ namespace Dralevio.Common.Collections.Generic
     public void PushLast(T item)
     {
       // Appends at the end: swaps the last node's null Next for the new node, walking on when
-      // another thread appended first.
+      // another thread appended first. Next is read once per step, so a concurrent Pop cannot
+      // make the walk step onto null.
       var node = new Node(item);
       var last = head;
+      Node next;
       do
       {
-        while (last.Next != null)
+        while ((next = last.Next) != null)
         {
-          last = last.Next;
+          last = next;
         }
       } while (!CAS(ref last.Next, null, node));
     }

@@ -110,6 +110,45 @@ namespace Tests
         }
 
         [Fact]
+        public void LockFreeStack_PushLastRacingPop_NeverThrows()
+        {
+            var lk_Stack = new LockFreeStack<int>();
+            var lb_Done = false;
+            var lk_Popper = new Thread(() => { while (!Volatile.Read(ref lb_Done)) lk_Stack.Pop(); });
+            lk_Popper.Start();
+            try
+            {
+                for (var li = 0; li < 100000; li++)
+                    lk_Stack.PushLast(li);
+            }
+            finally
+            {
+                Volatile.Write(ref lb_Done, true);
+                lk_Popper.Join();
+            }
+        }
+
+        [Fact]
+        public void DictionaryHelpers_IgnorePairOrderAndWriteObjectsInvariantly()
+        {
+            Assert.True(new Dictionary<string, int> { { "a", 1 }, { "b", 2 } }.EqualsTo(new Dictionary<string, int> { { "b", 2 }, { "a", 1 } }));
+            Assert.False(new Dictionary<string, int> { { "a", 1 }, { "b", 2 } }.EqualsTo(new Dictionary<string, int> { { "b", 1 }, { "a", 2 } }));
+
+            var lk_Culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var lk_Settings = new Dictionary<string, string>();
+                lk_Settings.SetValue("Ratio", (object)2.5);
+                Assert.Equal(2.5, lk_Settings.GetNDoubleValue("Ratio"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = lk_Culture;
+            }
+        }
+
+        [Fact]
         public void Helpers_ParseDictionariesAndCompareSequences()
         {
             var lk_Settings = new Dictionary<string, string> { { "n", "42" }, { "d", "1.5" }, { "b", "true" }, { "e", "Friday" } };

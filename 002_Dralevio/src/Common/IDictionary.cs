@@ -545,12 +545,13 @@ namespace Dralevio.Common
 			SetValue(dict, key, value, null);
 		}
 		/// <summary>
-		/// Uses the current culture for IFormattable values only when the static type is object. A
+		/// An IFormattable value is written with the invariant culture, like the overload above. A
 		/// null value throws NullReferenceException.
 		/// </summary>
 		public static void SetValue(this System.Collections.Generic.IDictionary<string, string> dict, string key, object value)
 		{
-			dict[key] = value.ToString();
+			var formattable = value as IFormattable;
+			dict[key] = formattable != null ? formattable.ToString(null, System.Globalization.CultureInfo.InvariantCulture) : value.ToString();
 		}
 	}
 

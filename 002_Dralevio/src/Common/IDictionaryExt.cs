@@ -18,29 +18,11 @@ namespace Dralevio.Common
 			if (left.Count != right.Count)
 				return false;
 
-			// Entries are compared in enumeration order, so two dictionaries holding equal pairs
-			// in different insertion orders can compare unequal.
-			var iterLeft = left.GetEnumerator();
-			var iterRight = right.GetEnumerator();
-			while (true)
-			{
-				var more = iterLeft.MoveNext();
-				var moreR = iterRight.MoveNext();
-
-				// Counts already matched, so a mismatch here means an enumerator yielded a
-				// different number of entries than Count reported.
-				if (more != moreR)
-					return false; // Length change
-				if (!more)
-					return true; // Both ended.
-
-				if (!keyComparer.Equals(iterLeft.Current.Key, iterRight.Current.Key))
-					return false;
-				// Values use object.Equals, so reference-type values without an Equals override
-				// compare by reference.
-				if (!object.Equals(iterLeft.Current.Value, iterRight.Current.Value))
-					return false;
-			}
+			// Each pair of left is looked up by key in right, so the order of the pairs does not
+			// matter. Values use object.Equals, so reference-type values without an Equals
+			// override compare by reference.
+			var rightValues = right.ToLookup(pair => pair.Key, pair => pair.Value, keyComparer);
+			return left.All(pair => rightValues[pair.Key].Any(value => object.Equals(pair.Value, value)));
 		}
 		public static bool EqualsTo(IDictionary<TKey, TValue> left, IDictionary<TKey, TValue> right)
 		{

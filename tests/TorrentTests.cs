@@ -87,6 +87,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ClientHashChecksAgainAfterACheckOfARunningTorrentFailed()
+        {
+            using (var lk_Client = new k_TorrentClient(new IPEndPoint(IPAddress.Loopback, 0), false, false, false))
+            {
+                lk_Client.AddTorrent(MakeTorrent(), ms_Dir);
+                var ls_Hash = lk_Client.State.Single().InfoHash64;
+                Assert.True(lk_Client.StartTorrent(ls_Hash));
+                Assert.Throws<InvalidOperationException>(() => lk_Client.CheckHash(ls_Hash, true, TimeSpan.FromSeconds(10)));
+                Assert.True(lk_Client.StopTorrent(ls_Hash));
+
+                File.WriteAllBytes(Path.Combine(ms_Dir, "b.bin"), new byte[10]);
+                lk_Client.CheckHash(ls_Hash, true, TimeSpan.FromSeconds(10));
+                Assert.Equal(new byte[] { 1, 0, 0 }, lk_Client.GetState(ls_Hash, 1000).BitMap);
+            }
+        }
+
+        [Fact]
         public void ClientRefusesARelativeSavePathAndTheSameTorrentTwice()
         {
             using (var lk_Client = new k_TorrentClient(new IPEndPoint(IPAddress.Loopback, 0), false, false, false))

@@ -237,7 +237,17 @@ namespace Dralevio.Longinus.Common.Torrent
         {
           lk_HashEvent = new AutoResetEvent(false);
           mk_HashEvents.Add(as_InfoHash64, lk_HashEvent);
-          lk_Manager.HashCheck(false);
+          try
+          {
+            lk_Manager.HashCheck(false);
+          }
+          catch
+          {
+            // HashCheck throws for a running torrent. Dropping the event lets the next CheckHash
+            // start a check again.
+            mk_HashEvents.Remove(as_InfoHash64);
+            throw;
+          }
         }
       }
       // Waits up to ar_Timeout for OnTorrentStateChanged to see this torrent leave the Hashing

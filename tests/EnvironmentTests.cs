@@ -31,6 +31,13 @@ namespace Tests
         }
 
         [Fact]
+        public void OperatingSystem_ServerFlagGivesTheServerRelease()
+        {
+            Assert.Equal(e_WindowsVersion.Win2003, new k_OperatingSystem(PlatformID.Win32NT, new Version(5, 2), true, e_ProcessorArchitecture.AMD64).Type);
+            Assert.Equal(e_WindowsVersion.Win7Server, new k_OperatingSystem(new OperatingSystem(PlatformID.Win32NT, new Version(6, 1)), true, e_ProcessorArchitecture.AMD64).Type);
+        }
+
+        [Fact]
         public void OperatingSystem_ParsesDisplayNameAndServicePack()
         {
             var lk_Os = new k_OperatingSystem(PlatformID.Win32NT, new Version(6, 1, 7601), e_ProcessorArchitecture.AMD64, "Microsoft Windows Server 2008 R2 Enterprise", "Service Pack 1");

@@ -540,12 +540,12 @@ namespace Dralevio.Common
         }
 
         /// <summary>
-        /// The isServer argument is not used. The product type is Unknown, so the Windows version
-        /// always resolves to the client variant.
+        /// The product type is Unknown; the Windows version is derived with the isServer flag.
         /// </summary>
         public k_OperatingSystem(System.OperatingSystem operatingSystem, bool isServer, e_ProcessorArchitecture achitecture)
             : this(operatingSystem, e_WindowsProductType.Unknown, achitecture)
         {
+            _windowsVersion = MakeWindowsVersion(operatingSystem.Platform, operatingSystem.Version, isServer);
         }
 
         public k_OperatingSystem(System.PlatformID platform, System.Version version, e_WindowsProductType productType, e_ProcessorArchitecture achitecture)
@@ -559,12 +559,13 @@ namespace Dralevio.Common
         }
 
         /// <summary>
-        /// The isServer argument is not used here either. Passing null display and CSD names gives
-        /// Unknown as the product type and leaves the version unchanged.
+        /// Passing null display and CSD names gives Unknown as the product type and leaves the
+        /// version unchanged; the Windows version is derived with the isServer flag.
         /// </summary>
         public k_OperatingSystem(PlatformID platform, Version version, bool isServer, e_ProcessorArchitecture achitecture)
             : this (platform,version, achitecture, null, null)
         {
+            _windowsVersion = MakeWindowsVersion(platform, version, isServer);
         }
 
         #endregion

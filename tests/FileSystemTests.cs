@@ -103,6 +103,14 @@ namespace Tests
         }
 
         [Fact]
+        public void Hive_ComparesItsRootExactlyOnLinux_AndRefusesASibling()
+        {
+            var lk_Hive = new k_LocalFileSystemHive(P("hive"));
+            Assert.Equal(P("hive") + P("HIVE" + Sep + "secret.txt"), lk_Hive.GetPhysicalPath(P("HIVE" + Sep + "secret.txt")));
+            Assert.Throws<UnauthorizedAccessException>(() => lk_Hive.GetMappedPath(P("hive2" + Sep + "x")));
+        }
+
+        [Fact]
         public void CustomProperties_SavedBesideTheFile_AndReadBack()
         {
             const e_FileProperty Custom = (e_FileProperty)70;

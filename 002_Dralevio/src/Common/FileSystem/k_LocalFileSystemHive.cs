@@ -17,6 +17,13 @@ namespace Dralevio.Common.FileSystem
     /// </summary>
     private readonly string ms_RootDirectory;
 
+    /// <summary>
+    /// Paths are compared ignoring case where the file system does (Windows) and exactly where it
+    /// does not (Linux, Mono).
+    /// </summary>
+    private static readonly StringComparison me_PathComparison =
+      Path.DirectorySeparatorChar == '\\' ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+
     public k_LocalFileSystemHive(String as_RootDirectory)
     {
       if (String.IsNullOrEmpty(as_RootDirectory))
@@ -78,7 +85,7 @@ namespace Dralevio.Common.FileSystem
       {
         return ms_RootDirectory;
       }
-      else if (as_Path.StartsWith(ms_RootDirectory + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+      else if (as_Path.StartsWith(ms_RootDirectory + Path.DirectorySeparatorChar, me_PathComparison))
       {
         // full path
         return EnsureWithinRoot(as_Path, as_Path);
@@ -113,8 +120,8 @@ namespace Dralevio.Common.FileSystem
     {
       string ls_Root = Path.GetFullPath(ms_RootDirectory).TrimEnd(Path.DirectorySeparatorChar);
       string ls_Full = Path.GetFullPath(as_PhysPath).TrimEnd(Path.DirectorySeparatorChar);
-      if (!ls_Full.Equals(ls_Root, StringComparison.OrdinalIgnoreCase) &&
-          !ls_Full.StartsWith(ls_Root + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+      if (!ls_Full.Equals(ls_Root, me_PathComparison) &&
+          !ls_Full.StartsWith(ls_Root + Path.DirectorySeparatorChar, me_PathComparison))
       {
         throw new UnauthorizedAccessException("Access to requested path '" + as_Path + "' is denied");
       }
@@ -127,10 +134,10 @@ namespace Dralevio.Common.FileSystem
       {
         throw new ArgumentNullException("as_Path");
       }
-      // Compares only the leading characters, ignoring case, and returns the rest. For example,
-      // "C:\hive\a.doc" maps to "\a.doc".
-      if (as_PhysPath.Length < ms_RootDirectory.Length ||
-          !as_PhysPath.Substring(0, ms_RootDirectory.Length).Equals(ms_RootDirectory, StringComparison.OrdinalIgnoreCase))
+      // Accepts the root or a path below it and returns the rest. For example, "C:\hive\a.doc"
+      // maps to "\a.doc", while "C:\hive2\a.doc" is refused.
+      if (!as_PhysPath.Equals(ms_RootDirectory, me_PathComparison) &&
+          !as_PhysPath.StartsWith(ms_RootDirectory + Path.DirectorySeparatorChar, me_PathComparison))
       {
         throw new UnauthorizedAccessException("Access to requested physical path '" + as_PhysPath + "' is denied");
       }

@@ -34,8 +34,15 @@ namespace Dralevio.Longinus.Common.PerfCounter
 			{
 				foreach (var r_Counter in ak_CounterDescs)
 				{
-					if (!PerformanceCounterCategory.CounterExists(r_Counter.Name, as_CategoryName) || 
-						(r_Counter.Type != new PerformanceCounter(as_CategoryName, r_Counter.Name, false).CounterType))
+					bool lb_Matches = PerformanceCounterCategory.CounterExists(r_Counter.Name, as_CategoryName);
+					if (lb_Matches)
+					{
+						using (var lk_Probe = new PerformanceCounter(as_CategoryName, r_Counter.Name, false))
+						{
+							lb_Matches = r_Counter.Type == lk_Probe.CounterType;
+						}
+					}
+					if (!lb_Matches)
 					{
 						PerformanceCounterCategory.Delete(as_CategoryName);
 						break;						

@@ -112,16 +112,24 @@ namespace Dralevio.Common.FileSystem
     }
 
     /// <summary>
+    /// True for the root itself or a path below it; the separator after the root keeps "C:\hive2"
+    /// from passing as inside "C:\hive".
+    /// </summary>
+    private static bool IsRootOrBelow(string as_Path, string as_Root)
+    {
+      return as_Path.Equals(as_Root, me_PathComparison) ||
+        as_Path.StartsWith(as_Root + Path.DirectorySeparatorChar, me_PathComparison);
+    }
+
+    /// <summary>
     /// Resolves ".." and "." before comparing, so a path like "a\..\..\x" under root "C:\hive"
-    /// becomes "C:\x" and is refused. The separator added to the prefix keeps "C:\hive2" from
-    /// passing as inside "C:\hive". On success the unnormalized path is returned.
+    /// becomes "C:\x" and is refused. On success the unnormalized path is returned.
     /// </summary>
     private string EnsureWithinRoot(string as_PhysPath, string as_Path)
     {
       string ls_Root = Path.GetFullPath(ms_RootDirectory).TrimEnd(Path.DirectorySeparatorChar);
       string ls_Full = Path.GetFullPath(as_PhysPath).TrimEnd(Path.DirectorySeparatorChar);
-      if (!ls_Full.Equals(ls_Root, me_PathComparison) &&
-          !ls_Full.StartsWith(ls_Root + Path.DirectorySeparatorChar, me_PathComparison))
+      if (!IsRootOrBelow(ls_Full, ls_Root))
       {
         throw new UnauthorizedAccessException("Access to requested path '" + as_Path + "' is denied");
       }
@@ -136,8 +144,7 @@ namespace Dralevio.Common.FileSystem
       }
       // Accepts the root or a path below it and returns the rest. For example, "C:\hive\a.doc"
       // maps to "\a.doc", while "C:\hive2\a.doc" is refused.
-      if (!as_PhysPath.Equals(ms_RootDirectory, me_PathComparison) &&
-          !as_PhysPath.StartsWith(ms_RootDirectory + Path.DirectorySeparatorChar, me_PathComparison))
+      if (!IsRootOrBelow(as_PhysPath, ms_RootDirectory))
       {
         throw new UnauthorizedAccessException("Access to requested physical path '" + as_PhysPath + "' is denied");
       }

@@ -551,7 +551,10 @@ namespace Dralevio.Common
 		public static void SetValue(this System.Collections.Generic.IDictionary<string, string> dict, string key, object value)
 		{
 			var formattable = value as IFormattable;
-			dict[key] = formattable != null ? formattable.ToString(null, System.Globalization.CultureInfo.InvariantCulture) : value.ToString();
+			if (formattable != null)
+				SetValue(dict, key, formattable);
+			else
+				dict[key] = value.ToString();
 		}
 	}
 

@@ -411,6 +411,7 @@ namespace Dralevio.Collections.Specialized
             var mask = ak_Reader.GetAttribute("mask");
             if(mask != null)
                 mul_Mask = XmlConvert.ToUInt64(mask);
+            ak_Reader.Skip();
         }
 
         public void WriteXml(XmlWriter ak_Writer)

@@ -43,7 +43,7 @@ namespace Dralevio.Common.Components
 
         public void ReadXml(XmlReader ak_Reader)
         {
-            // Only attributes are read. Unknown attributes are ignored, and the reader is not
+            // Only attributes are read. Unknown attributes are ignored, and the reader is then
             // advanced past the element.
             while (ak_Reader.MoveToNextAttribute())
             {
@@ -58,6 +58,8 @@ namespace Dralevio.Common.Components
                         break;
                 }
             }            
+            ak_Reader.MoveToElement();
+            ak_Reader.Skip();
         }
 
         public void WriteXml(XmlWriter ak_Writer)

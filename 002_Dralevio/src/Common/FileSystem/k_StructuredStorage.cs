@@ -227,7 +227,14 @@ namespace Dralevio.Common.FileSystem
         {
           PROPSPEC[] lk_Specs = new PROPSPEC[] { lk_GuidProp.mr_Prop };
           object[] lk_Values = new object[1];
-          lk_PropertyStorage.ReadMultiple(1, lk_Specs, lk_Values);
+          try
+          {
+            lk_PropertyStorage.ReadMultiple(1, lk_Specs, lk_Values);
+          }
+          finally
+          {
+            Marshal.ReleaseComObject(lk_PropertyStorage);
+          }
           ak_Value = (T)lk_Values[0];
           return true;
         }
@@ -257,7 +264,14 @@ namespace Dralevio.Common.FileSystem
           {
             PROPSPEC[] props = lk_MapL.Value.mk_OleProps.ToArray();
             object[] values = new object[props.Length];
-            lk_Props.ReadMultiple(props.Length, props, values);
+            try
+            {
+              lk_Props.ReadMultiple(props.Length, props, values);
+            }
+            finally
+            {
+              Marshal.ReleaseComObject(lk_Props);
+            }
             // Values come back in spec order, which matches mk_Properties by index.
             for (int i = 0; i != props.Length; ++i)
             {

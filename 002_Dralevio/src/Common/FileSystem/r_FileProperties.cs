@@ -411,6 +411,7 @@ namespace Dralevio.Common.FileSystem {
                 // attribute out when the mask is zero.
                 mul_Mask = XmlConvert.ToUInt64(raw);
             }
+            ak_Reader.Skip();
         }
         /// <summary>
         /// The XML serializer

@@ -118,13 +118,15 @@ namespace Dralevio.Common.Text
 
             if (me_MetaFlags != lk_StringInfo.me_MetaFlags) return false;
 
+            if (mk_MetaProperties.Count != lk_StringInfo.mk_MetaProperties.Count) return false;
+
             foreach (KeyValuePair<string, object> lk_MetaProp in mk_MetaProperties)
             {
                 Object lk_RightMetaProp;
                 if (!lk_StringInfo.mk_MetaProperties.TryGetValue(lk_MetaProp.Key, out lk_RightMetaProp))
                     return false;
 
-                if (!lk_MetaProp.Value.Equals(lk_RightMetaProp))
+                if (!Object.Equals(lk_MetaProp.Value, lk_RightMetaProp))
                     return false;
             }
 
@@ -133,8 +135,8 @@ namespace Dralevio.Common.Text
 
         public override Int32 GetHashCode()
         {
-            // Hashes the dictionary reference, not its contents.
-            var li_Interesting = mk_MetaProperties != null ? mk_MetaProperties.GetHashCode() : 0;
+            // Hashes the number of meta properties, not their contents.
+            var li_Interesting = mk_MetaProperties != null ? mk_MetaProperties.Count : 0;
 
             return (((Byte) me_MetaFlags) << 8) ^ (li_Interesting << 16);
         }

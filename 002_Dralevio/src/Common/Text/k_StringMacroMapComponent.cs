@@ -57,7 +57,7 @@ namespace Dralevio.Common.Text
 
             // Here lk_Substitutions is the same object as mk_Settings.Substitutions, also after
             // the replacement above.
-            if (mk_Settings.Substitutions != null)
+            if ((mk_Settings.Substitutions != null) && (lk_Substitutions.Substitutions != null))
                 foreach (k_StringMacroSubstitutionArgument lk_Substitution in lk_Substitutions.Substitutions)
                     lk_MacroTable.AddStaticMapping(lk_Substitution.Name, lk_Substitution.Value, false);
 

@@ -20,7 +20,7 @@ namespace Tests
                     "<Locale Lcid='1033'><String Id='1'>Hello</String><String Id='2'>English only</String></Locale>" +
                     "<Locale Lcid='1031'><String Id='1'>Hallo</String></Locale>" +
                     "<String Id='3'>Neutral</String>" +
-                    "<MetaInfo StringId='1'><Name>Greeting</Name></MetaInfo>" +
+                    "<MetaInfo StringId='1'><Width>10</Width><Name>Greeting</Name></MetaInfo>" +
                     "</Strings>");
                 var lk_Table = new k_StringTable(1033);
                 lk_Table.AddLoader(new k_XmlStringLoader(ls_File));

@@ -224,8 +224,10 @@ namespace Dralevio.Common.Text
           return;
 
         k_StringInfo lk_StringInfo = new k_StringInfo(0);
-        while (lk_MetaReader.Read())
+        bool lb_Advanced = false;
+        while (lb_Advanced || lk_MetaReader.Read())
         {
+          lb_Advanced = false;
           if (lk_MetaReader.NodeType == XmlNodeType.Element)
           {
             switch (lk_MetaReader.Name)
@@ -238,9 +240,11 @@ namespace Dralevio.Common.Text
                 break;
               case "Width":
                 lk_StringInfo.TryAddMetaProperty("Width", lk_MetaReader.ReadElementContentAsInt());
+                lb_Advanced = true;
                 break;
               case "Expandable":
                 lk_StringInfo.IsExpandable = lk_MetaReader.ReadElementContentAsBoolean();
+                lb_Advanced = true;
                 break;
             }
           }

@@ -15,6 +15,7 @@ namespace Dralevio.Common.Threading
         { }
         
         private ManualResetEvent stoppedEvent = new ManualResetEvent (false);
+        private bool manual;
 
         /// <summary>
         /// Tries the names "WaitableTimer0", "WaitableTimer1", ... until creation does not report
@@ -22,6 +23,7 @@ namespace Dralevio.Common.Threading
         /// </summary>
         public WaitableTimer(bool manual)
         {
+            this.manual = manual;
             string name = typeof(WaitableTimer).Name;
             int i = 0;
             while (true)
@@ -45,6 +47,7 @@ namespace Dralevio.Common.Threading
 
         public WaitableTimer(string name, bool manual)
         {
+            this.manual = manual;
             this.SafeWaitHandle = Kernel32Lib.CreateWaitableTimer(IntPtr.Zero, manual, name);
         }
 
@@ -78,9 +81,11 @@ namespace Dralevio.Common.Threading
 
         private void Start (TimerCallback callback, Object state, Int64 dueTimeTicks, int periodInMs, bool allowResumeFromStandBy)
         {
-            // Cleared before arming so a worker from an earlier Start does not see a stale stop
-            // signal, and the new worker does not exit at once.
-            this.stoppedEvent.Reset();
+            // Each Start gets its own stop event; setting the previous one ends a worker left from
+            // an earlier Start, and the new worker does not exit at once.
+            this.stoppedEvent.Set();
+            this.stoppedEvent = new ManualResetEvent (false);
+            ManualResetEvent stopped = this.stoppedEvent;
             if (!Kernel32Lib.SetWaitableTimer(this.SafeWaitHandle, ref dueTimeTicks, periodInMs, null, IntPtr.Zero, allowResumeFromStandBy))
                 throw new Win32Exception (Marshal.GetLastWin32Error());
             if (null == callback)
@@ -89,7 +94,7 @@ namespace Dralevio.Common.Threading
             AsyncOperation callbackAsyncOp = AsyncOperationManager.CreateOperation(callback);
             ThreadPool.QueueUserWorkItem(unused =>
             {
-                WaitHandle[] handles = { this, this.stoppedEvent };
+                WaitHandle[] handles = { this, stopped };
                 // WaitAny returns 0 only for the timer; index 1, the stop event, ends the loop.
                 while (0 == WaitHandle.WaitAny(handles))
                 {
@@ -100,6 +105,9 @@ namespace Dralevio.Common.Threading
                     // A one-shot timer would stay signalled under manual reset, so without this
                     // break the callback would be posted in a tight loop.
                     if (periodInMs == 0)
+                        break;
+                    // A periodic manual-reset timer stays signalled, so the period is paced here.
+                    if (this.manual && stopped.WaitOne(periodInMs))
                         break;
                 }
                 callbackAsyncOp.OperationCompleted();

@@ -210,16 +210,14 @@ namespace Dralevio.Common.Win32Api
 
       /// <summary>
       /// Native PROPSPEC layout is a 4-byte kind followed by either a property ID or a string
-      /// pointer. The fixed offset of 4 and the size of 8 match only a 32-bit process.
+      /// pointer. Sequential layout aligns the pointer naturally, matching 32-bit and 64-bit processes.
       /// </summary>
       [ComVisible(false)]
-      [StructLayout(LayoutKind.Explicit, Size = 8, CharSet = CharSet.Unicode)]
+      [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
       internal struct PROPSPEC
          : IDisposable
       {
-         [FieldOffset(0)]
          public PRPSPEC ulKind;
-         [FieldOffset(4)]
          public IntPtr Name_Or_ID;
 
          /// <summary>
@@ -253,19 +251,16 @@ namespace Dralevio.Common.Win32Api
       }
 
       /// <summary>
-      /// Mirrors the native STATPROPSTG record: a name pointer, a property ID and a VARTYPE. The
-      /// offsets of 4 and 8 assume 32-bit pointers.
+      /// Mirrors the native STATPROPSTG record: a name pointer, a property ID and a VARTYPE.
+      /// Sequential layout aligns the fields naturally, matching 32-bit and 64-bit processes.
       /// </summary>
       [ComVisible(false)]
-      [StructLayout(LayoutKind.Explicit, Size = 12, CharSet = CharSet.Unicode)]
+      [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
       public struct STATPROPSTG
       {
-         [FieldOffset(0)]
          [MarshalAs(UnmanagedType.LPWStr)]
          internal String PropName;
-         [FieldOffset(4)]
          internal Int32 PropID;
-         [FieldOffset(8)]
          internal Int16 VariantType;
 
          /// <summary>
@@ -305,35 +300,24 @@ namespace Dralevio.Common.Win32Api
       }
 
       /// <summary>
-      /// Native STATSTG layout. The offsets assume a 4-byte name pointer, and the 16-byte CLSID at
-      /// offset 48 overlaps the fields declared at 52 and 56.
+      /// Native STATSTG layout. Sequential layout aligns the fields naturally, matching 32-bit and
+      /// 64-bit processes.
       /// </summary>
       [ComVisible(false)]
-      [StructLayout(LayoutKind.Explicit)]
+      [StructLayout(LayoutKind.Sequential)]
       internal struct STATSTG
       {
-         [FieldOffset(0)]
          [MarshalAs(UnmanagedType.LPWStr)]
          internal String m_Name;
-         [FieldOffset(4)]
          internal STGTY m_Type;
-         [FieldOffset(8)]
          internal Int64 m_Size;
-         [FieldOffset(16)]
          internal Int64 m_mtime;
-         [FieldOffset(24)]
          internal Int64 m_ctime;
-         [FieldOffset(32)]
          internal Int64 m_atime;
-         [FieldOffset(40)]
          internal STGM_Modes m_Mode;
-         [FieldOffset(44)]
          LOCKTYPE m_LocksSupported;
-         [FieldOffset(48)]
          Guid m_Clsid;
-         [FieldOffset(52)]
          int m_StateBits;
-         [FieldOffset(56)]
          int m_Reserved;
 
          public System.DateTime CreationTime
@@ -377,9 +361,10 @@ namespace Dralevio.Common.Win32Api
 
       /// <summary>
       /// Sequential layout that matches the native property-set statistics: two GUIDs, the flags,
-      /// and three FILETIME values.
+      /// three FILETIME values and the OS version.
       /// </summary>
       [ComVisible(false)]
+      [StructLayout(LayoutKind.Sequential, Pack = 4)]
       internal struct STATPROPSETSTG
       {
          public Guid FmtID;
@@ -388,6 +373,7 @@ namespace Dralevio.Common.Win32Api
          public Int64 mtime;
          public Int64 ctime;
          public Int64 atime;
+         public Int32 OSVersion;
 
          public DateTime CreationTime
          {
@@ -503,9 +489,9 @@ namespace Dralevio.Common.Win32Api
             this.Float = 0;
             this.Double = 0;
             if (ab_AsUnicode)
-               this.Ptr = Marshal.StringToHGlobalUni(as_String);
+               this.Ptr = Marshal.StringToCoTaskMemUni(as_String);
             else
-               this.Ptr = Marshal.StringToHGlobalAnsi(as_String);
+               this.Ptr = Marshal.StringToCoTaskMemAnsi(as_String);
          }
 
          internal VARIANT(DateTime ar_DateTime)

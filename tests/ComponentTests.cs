@@ -158,6 +158,13 @@ namespace Tests
             lk_Broker.AddHandlerT<int, int>("T", (a, b) => li_Sum = a + b);
             lk_Broker.FireEventT("T", 2, 3);
             Assert.Equal(5, li_Sum);
+
+            // Asynchronous handlers of one priority share an entry, and each of them runs.
+            var lk_Started = new CountdownEvent(2);
+            lk_Broker.AddHandler("A", (s, e) => lk_Started.Signal(), e_EventHandlerPriority.Medium, true);
+            lk_Broker.AddHandler("A", (s, e) => lk_Started.Signal(), e_EventHandlerPriority.Medium, true);
+            lk_Broker.FireEvent("A", this, EventArgs.Empty);
+            Assert.True(lk_Started.Wait(5000));
         }
 
         [Fact]

@@ -247,7 +247,8 @@ namespace Dralevio.Common
                 if (!eventEntry.Asynchronous)
                     ((EventHandler)eventEntry.Handler)(sender, eventArgs);
                 else
-                    ((EventHandler)eventEntry.Handler).BeginInvoke(sender, eventArgs, null, null);
+                    foreach (EventHandler handler in eventEntry.Handler.GetInvocationList())
+                        handler.BeginInvoke(sender, eventArgs, null, null);
             }
         }
 
@@ -265,7 +266,8 @@ namespace Dralevio.Common
                 if (!eventEntry.Asynchronous)
                     ((Action<T>)eventEntry.Handler)(value);
                 else
-                    ((Action<T>)eventEntry.Handler).BeginInvoke(value, null, null);
+                    foreach (Action<T> handler in eventEntry.Handler.GetInvocationList())
+                        handler.BeginInvoke(value, null, null);
             }
         }
 
@@ -279,7 +281,8 @@ namespace Dralevio.Common
                 if (!eventEntry.Asynchronous)
                     ((Action<T1, T2>)eventEntry.Handler)(value1, value2);
                 else
-                    ((Action<T1, T2>)eventEntry.Handler).BeginInvoke(value1, value2, null, null);
+                    foreach (Action<T1, T2> handler in eventEntry.Handler.GetInvocationList())
+                        handler.BeginInvoke(value1, value2, null, null);
             }
         }
 
@@ -293,7 +296,8 @@ namespace Dralevio.Common
                 if (!eventEntry.Asynchronous)
                     ((Action<T1, T2, T3>)eventEntry.Handler)(value1, value2, value3);
                 else
-                    ((Action<T1, T2, T3>)eventEntry.Handler).BeginInvoke(value1, value2, value3, null, null);
+                    foreach (Action<T1, T2, T3> handler in eventEntry.Handler.GetInvocationList())
+                        handler.BeginInvoke(value1, value2, value3, null, null);
             }
         }
 
@@ -307,7 +311,8 @@ namespace Dralevio.Common
                 if (!eventEntry.Asynchronous)
                     ((Action<T1, T2, T3, T4>)eventEntry.Handler)(value1, value2, value3, value4);
                 else
-                    ((Action<T1, T2, T3, T4>)eventEntry.Handler).BeginInvoke(value1, value2, value3, value4, null, null);
+                    foreach (Action<T1, T2, T3, T4> handler in eventEntry.Handler.GetInvocationList())
+                        handler.BeginInvoke(value1, value2, value3, value4, null, null);
             }
         }
 
@@ -321,7 +326,8 @@ namespace Dralevio.Common
                 if (!eventEntry.Asynchronous)
                     ((Action<T1, T2, T3, T4, T5>)eventEntry.Handler)(value1, value2, value3, value4, value5);
                 else
-                    ((Action<T1, T2, T3, T4, T5>)eventEntry.Handler).BeginInvoke(value1, value2, value3, value4, value5, null, null);
+                    foreach (Action<T1, T2, T3, T4, T5> handler in eventEntry.Handler.GetInvocationList())
+                        handler.BeginInvoke(value1, value2, value3, value4, value5, null, null);
             }
         }
 
@@ -335,7 +341,8 @@ namespace Dralevio.Common
                 if (!eventEntry.Asynchronous)
                     ((Action<T1, T2, T3, T4, T5, T6>)eventEntry.Handler)(value1, value2, value3, value4, value5, value6);
                 else
-                    ((Action<T1, T2, T3, T4, T5, T6>)eventEntry.Handler).BeginInvoke(value1, value2, value3, value4, value5, value6, null, null);
+                    foreach (Action<T1, T2, T3, T4, T5, T6> handler in eventEntry.Handler.GetInvocationList())
+                        handler.BeginInvoke(value1, value2, value3, value4, value5, value6, null, null);
             }
         }
 
@@ -349,7 +356,8 @@ namespace Dralevio.Common
                 if (!eventEntry.Asynchronous)
                     ((Action<T1, T2, T3, T4, T5, T6, T7>)eventEntry.Handler)(value1, value2, value3, value4, value5, value6, value7);
                 else
-                    ((Action<T1, T2, T3, T4, T5, T6, T7>)eventEntry.Handler).BeginInvoke(value1, value2, value3, value4, value5, value6, value7, null, null);
+                    foreach (Action<T1, T2, T3, T4, T5, T6, T7> handler in eventEntry.Handler.GetInvocationList())
+                        handler.BeginInvoke(value1, value2, value3, value4, value5, value6, value7, null, null);
             }
         }
 

@@ -45,6 +45,7 @@ namespace Tests
             Assert.Equal("a\\b\\c", k_Path.Combine("a\\", "\\b", "c"));
             Assert.Equal("a/b", k_Path.Combine('/', "a", "b"));
             Assert.Equal("c", k_Path.GetRelativePath("a\\b", "a\\b\\c"));
+            Assert.Equal("", k_Path.GetRelativePath("a\\b", "a\\b"));
             Assert.Null(k_Path.GetRelativePath("x", "a\\b"));
             string ls_Parent, ls_Name;
             k_Path.SplitWS("a\\b", out ls_Parent, out ls_Name);

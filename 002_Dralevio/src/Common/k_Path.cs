@@ -114,8 +114,9 @@ namespace Dralevio.Common
             return null;
 
          // The separator after the base is skipped. For example, base "a\\b" with path "a\\b\\c"
-         // gives "c". If the path equals the base and the base has no trailing separator,
-         // Substring throws.
+         // gives "c". If the path equals the base, the result is an empty string.
+         if (as_Path.Length == as_BasePath.Length)
+            return String.Empty;
          return as_Path.Substring(as_BasePath[as_BasePath.Length - 1] == ac_SeparatorChar ? as_BasePath.Length : as_BasePath.Length + 1);
       }
 

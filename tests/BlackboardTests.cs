@@ -147,6 +147,13 @@ namespace Tests
             Assert.Equal(new[] { "101 S. Set k - 9", "102 S. Set k - 9" }, mk_Events);
             Assert.Equal(2, lk_Multi.RemoveAllMultiple(new[] { 1, 2 }, "k"));
             Assert.Empty(lk_Multi.GetMultiple(new[] { 1, 2 }, "k"));
+
+            // A removal by key is reported with that key.
+            lk_Manager.AddChangeHandler("S.k", e_BlackboardChangeType.Remove, OnChange);
+            lk_Multi = new k_ShiftedIdMultiBlackboard(100, lk_Manager.GetMulti("S."));
+            lk_Multi.SetMultiple(new[] { 1 }, "k", new r_Expirable(9, r_Expirable.NeverExpiredTime));
+            Assert.Equal(1, lk_Multi.RemoveMultiple(new[] { 1 }, "k"));
+            Assert.Equal("101 S. Remove k - -", mk_Events.Last());
         }
 
         [Fact]

@@ -73,10 +73,9 @@ namespace  Dralevio.Data.Collections.SpecializedT {
 				const e_BlackboardChangeType k_changeType = e_BlackboardChangeType.Remove;
 
 				foreach (var id in ids) {
-					// Removals are reported with an empty key and no values, so only handlers
-					// whose prefix is empty receive them. Every id is reported once the total
-					// count is above zero.
-					FireChange(id, k_changeType, string.Empty, null, null);
+					// Removals are reported with the removed key and no values. Every id is
+					// reported once the total count is above zero.
+					FireChange(id, k_changeType, key, null, null);
 				}
 			}
 

@@ -25,12 +25,18 @@ namespace Tests
                 "<Set XPath='/config/host/@name' Value='y'/>" +
                 "<Set XPath='/config/timeout' Value='30'/>" +
                 "<Set XPath='/config/list'><f xmlns='urn:c'/></Set>" +
+                "<Set XPath='/config/items/item[1]' Value='z'/>" +
                 "</Diff>");
 
             ConfigurationHelper.Merge(lk_Output, lk_Diff);
 
-            Assert.Equal("<config xmlns=\"urn:c\"><items><item>a</item><item>b</item></items><port>2</port><host name=\"y\" /><list><f xmlns=\"urn:c\" /></list><timeout>30</timeout></config>",
+            Assert.Equal("<config xmlns=\"urn:c\"><items><item>z</item><item>ab</item></items><port>2</port><host name=\"y\" /><list><f xmlns=\"urn:c\" /></list><timeout>30</timeout></config>",
                          lk_Output.OuterXml);
+
+            // A root with a namespace prefix: the paths get that prefix.
+            lk_Output = Load("<c:config xmlns:c='urn:c'><c:port>1</c:port></c:config>");
+            ConfigurationHelper.Merge(lk_Output, Load("<Diff><Set XPath='/config/port' Value='2'/></Diff>"));
+            Assert.Equal("2", lk_Output.DocumentElement.InnerText);
         }
 
         [Fact]

@@ -39,6 +39,7 @@ namespace Dralevio.Longinus.Common.Applications
 			// XPath cannot match unprefixed names that sit in a default namespace, so the prefix
 			// "n" is bound to it and inserted into every path step.
 			if(prefix.Length == 0 && ns.Length != 0) namespaceManager.AddNamespace(prefix="n", ns);
+			else if(prefix.Length != 0) namespaceManager.AddNamespace(prefix, ns);
 			foreach(XmlNode diffNode in diffDoc.DocumentElement.ChildNodes) {
 				var diffNodeName = diffNode.Name;
 				// Non-element children and "Original" elements are not edits and are skipped.
@@ -82,7 +83,7 @@ namespace Dralevio.Longinus.Common.Applications
 
 		private static XmlNode CloneNode(XmlNode xmlNode, string xPath)
 		{
-			var cloneNode = xmlNode.OwnerDocument.CreateNode(xmlNode.NodeType, xmlNode.Name, xmlNode.NamespaceURI);
+			var cloneNode = xmlNode.CloneNode(true);
 			var parentNode = xmlNode.ParentNode;
 			if(parentNode == null) return xmlNode;
 			return parentNode.AppendChild(cloneNode);
@@ -98,12 +99,12 @@ namespace Dralevio.Longinus.Common.Applications
 			var indexOfStart = 0;
 			int indexOfFound;
 			while((indexOfFound = value.IndexOfAny(new[] { '/', '[' }, indexOfStart)) != -1) {
-				if(indexOfStart != 0 && value[indexOfStart] != '@') sb.Append(prefix);
+				if(indexOfStart != 0 && value[indexOfStart] != '@' && value[indexOfStart] != '/' && !char.IsDigit(value[indexOfStart])) sb.Append(prefix);
 				sb.Append(value, indexOfStart, indexOfFound - indexOfStart+1);
 				indexOfStart = indexOfFound + 1;
 			}
 			if(indexOfStart != value.Length) {
-				if(indexOfStart != 0 && value[indexOfStart] != '@') sb.Append(prefix);
+				if(indexOfStart != 0 && value[indexOfStart] != '@' && value[indexOfStart] != '/' && !char.IsDigit(value[indexOfStart])) sb.Append(prefix);
 				sb.Append(value, indexOfStart, value.Length - indexOfStart);
 			}
 			return sb.ToString();

@@ -134,13 +134,13 @@ namespace Dralevio.Longinus.Common.ContentManagement
 
 			bool lb_Res = this.RemoveInternal(li_Idx, lk_ContentInfo);
 
-			if (mk_LastInfoList != null && li_LastListIdx != -1)
+			if (mk_LastInfoList != null)
 				lock (mk_LastInfoList)
 				{
-					// Checks that the slot still holds the same Idx before removing it. The lock
-					// was released during RemoveInternal, so another thread may have reused the
-					// slot.
-					if (mk_LastInfoList[li_LastListIdx].mi_Id == li_Idx)
+					// Looks up the slot again by Idx before removing it. The lock was released
+					// during RemoveInternal, so another thread may have changed the list.
+					li_LastListIdx = this.mk_LastInfoList.FindIndex(delegate(k_ContentInfo ak_TestContentInfo) { return ak_TestContentInfo != null && ak_TestContentInfo.mi_Id == li_Idx; });
+					if (li_LastListIdx != -1)
 						this.RemoveLastItemAt(li_LastListIdx);
 				}
 			return lb_Res;
@@ -157,13 +157,13 @@ namespace Dralevio.Longinus.Common.ContentManagement
 			int li_LastListIdx = -1;
 			// It tries the reference first, then the Ri. The Idx comes from mi_Id only when the
 			// object is a k_ContentInfo.
-			if (li_Idx == -1 && mk_LastInfoList != null)
+			if (mk_LastInfoList != null)
 				lock (mk_LastInfoList)
 				{
 					li_LastListIdx = this.mk_LastInfoList.FindIndex(delegate(k_ContentInfo ak_TestContentInfo) { return ak_TestContentInfo == ak_ContentInfo; });
 					if (li_LastListIdx == -1)
 						li_LastListIdx = this.mk_LastInfoList.FindIndex(delegate(k_ContentInfo ak_TestContentInfo) { return ak_TestContentInfo != null && ak_TestContentInfo.Ri == ls_Ri; });
-					if (li_LastListIdx != -1)
+					if (li_LastListIdx != -1 && li_Idx == -1)
 						li_Idx = this.mk_LastInfoList[li_LastListIdx].mi_Id;
 				}
 

@@ -22,7 +22,7 @@ namespace Dralevio.Longinus.Common.ContentManagement
 			// time, so on a second call it fails and the exception is traced below.
 			String infoDdl = @"IF NOT EXISTS (SELECT * FROM dbo.sysobjects WHERE name = 'tblContentInfo')
 	CREATE TABLE dbo.tblContentInfo (Idx INTEGER IDENTITY PRIMARY KEY, 
-		Ri NVARCHAR(260) UNIQUE INDEX NOT NULL, 
+		Ri NVARCHAR(260) NOT NULL, 
 		Size INTEGER NOT NULL, 
 		ChecksumType INTEGER, 
 		Checksum VARBINARY(128), 
@@ -84,12 +84,12 @@ namespace Dralevio.Longinus.Common.ContentManagement
 
 		/// <summary>
 		/// Used right after the insert, inside the same transaction, to find the new Idx. It
-		/// returns the highest Idx, so it matches the new row only if no other writer inserted in
-		/// between.
+		/// returns the last identity value generated on this connection, so inserts by other
+		/// writers do not affect it.
 		/// </summary>
 		protected override DbCommand CreateSelectIdentityCommand()
 		{
-			const string lsc_Query = "SELECT TOP 1 Idx FROM dbo.tblContentInfo ORDER BY Idx DESC";
+			const string lsc_Query = "SELECT CAST(@@IDENTITY AS INT)";
 
 			return this.CreateCommand(lsc_Query);
 		}

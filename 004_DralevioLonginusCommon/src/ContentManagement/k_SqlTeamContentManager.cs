@@ -34,7 +34,7 @@ namespace Dralevio.Longinus.Common.ContentManagement
 			string ls_CreateInfoTableText =
 				"IF NOT EXISTS (SELECT * FROM dbo.sysobjects WHERE name = 'tblContentInfo')\r\n" +
 				"\tCREATE TABLE dbo.tblContentInfo (Idx INTEGER IDENTITY PRIMARY KEY, \r\n" +
-				"\t\tRi NVARCHAR(260) UNIQUE INDEX NOT NULL, \r\n" +
+				"\t\tRi NVARCHAR(260) NOT NULL, \r\n" +
 				"\t\tSize INTEGER NOT NULL, \r\n" +
 				"\t\tChecksumType INTEGER, \r\n" +
 				"\t\tChecksum VARBINARY(128), \r\n" +
@@ -54,7 +54,7 @@ namespace Dralevio.Longinus.Common.ContentManagement
 				"\tFinishedMap IMAGE)";
 			string ls_AlterStateTableText =
 				"ALTER TABLE dbo.tblContentState ADD \r\n" +
-				"\tCONSTRAINT [FK_tblContentState_tblContentInfo FOREIGN KEY (Idx) \r\n" +
+				"\tCONSTRAINT [FK_tblContentState_tblContentInfo] FOREIGN KEY (Idx) \r\n" +
 				"\tREFERENCES dbo.tblContentInfo(Idx)\r\n" +
 				"\tON DELETE CASCADE";
 			// All three statements run on one connection; any failure is only traced, so a partly
@@ -95,17 +95,12 @@ namespace Dralevio.Longinus.Common.ContentManagement
 		}
 
 		/// <summary>
-		/// Takes the highest Idx for this team as the id of the row just inserted; this relies on
-		/// no other insert for the same team happening in between.
+		/// Takes the last identity value generated on this connection as the id of the row just
+		/// inserted, so inserts by other writers do not affect it.
 		/// </summary>
 		protected override DbCommand CreateSelectIdentityCommand()
 		{
-			string ls_CommandText = "SELECT TOP 1 Idx FROM dbo.tblContentInfo " +
-				"WHERE (Team_Idx = @Team_Idx) " +
-				"ORDER BY Idx DESC";
-			DbCommand lk_Command = CreateCommand(ls_CommandText);
-			lk_Command.Parameters.Add(CreateParameter("@Team_Idx", DbType.Int32, mi_TeamIdx));
-			return lk_Command;
+			return CreateCommand("SELECT CAST(@@IDENTITY AS INT)");
 		}
 
 		/// <summary>

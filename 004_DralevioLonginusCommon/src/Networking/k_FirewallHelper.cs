@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 
@@ -29,7 +30,7 @@ namespace Dralevio.Longinus.Common.Networking
         public static readonly string ApplicationImageFileName;
 
         /// <summary>
-        /// Falls back to the executing assembly because the entry assembly is null when hosted from
+        /// Falls back to the main module of the current process because the entry assembly is null when hosted from
         /// unmanaged code.
         /// </summary>
         static k_FirewallHelper()
@@ -37,10 +38,12 @@ namespace Dralevio.Longinus.Common.Networking
             Assembly lk_Assembly = Assembly.GetEntryAssembly();
             if (lk_Assembly == null)
             {
-                lk_Assembly = Assembly.GetExecutingAssembly();
+                ApplicationImageFileName = Process.GetCurrentProcess().MainModule.FileName;
             }
-
-            ApplicationImageFileName = lk_Assembly.Location;
+            else
+            {
+                ApplicationImageFileName = lk_Assembly.Location;
+            }
             // For example a Location ending in "\Client.exe" gives the exception name "Client".
             ApplicationExceptionName = Path.GetFileNameWithoutExtension(ApplicationImageFileName);
         }

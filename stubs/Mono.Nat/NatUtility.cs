@@ -20,5 +20,10 @@ namespace Mono.Nat
         UnhandledException?.Invoke(null, new UnhandledExceptionEventArgs(lk_Exception, false));
       }
     }
+
+    // Discovery above ends within StartDiscovery, so nothing is left running to stop.
+    public static void StopDiscovery()
+    {
+    }
   }
 }

@@ -416,6 +416,10 @@ namespace Dralevio.Longinus.Common.Networking
                 // Cleared so that a second Dispose skips the scheduler steps.
                 mk_Scheduler = null;
 
+                NatUtility.DeviceFound -= OnDeviceFound;
+                NatUtility.UnhandledException -= OnNatUtilityUnhandledException;
+                NatUtility.StopDiscovery();
+
                 // Copied under the lock because RemoveMapping changes mk_Mappings. Mappings
                 // sharing a private port all go with the first call, and the later calls find
                 // nothing.

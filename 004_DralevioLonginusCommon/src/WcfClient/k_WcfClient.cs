@@ -269,10 +269,9 @@ namespace Dralevio.Longinus.Common.WcfClient
 
             if (!ab_Force)
             {
-                // Skips the refresh while the deadline has not passed. The second clause covers a
-                // deadline that wrapped negative while TickCount is still positive, so the wrap is
-                // not read as expiry.
-                if (li_TickNow < mi_NextRefreshTicks || (mi_NextRefreshTicks < 0 && li_TickNow > 0))
+                // Skips the refresh while the deadline has not passed. The wrapping difference
+                // keeps the comparison valid when TickCount or the deadline wraps around.
+                if (unchecked(li_TickNow - mi_NextRefreshTicks) < 0)
                 {
                     return true;
                 }
@@ -362,11 +361,14 @@ namespace Dralevio.Longinus.Common.WcfClient
         {
             TryRefreshServicesInternal(ab_ForceRefresh);
 
-            foreach (k_Service lk_Sv in mk_Services)
+            lock (mk_ChannelFactory)
             {
-                if (lk_Sv.ContractType == typeof(InterfaceT))
+                foreach (k_Service lk_Sv in mk_Services)
                 {
-                    return new k_WcfSession<InterfaceT>((InterfaceT)lk_Sv.CreateInstance(al_MaxReceivedMessageSize, ChannelFaultedHandler));
+                    if (lk_Sv.ContractType == typeof(InterfaceT))
+                    {
+                        return new k_WcfSession<InterfaceT>((InterfaceT)lk_Sv.CreateInstance(al_MaxReceivedMessageSize, ChannelFaultedHandler));
+                    }
                 }
             }
 

@@ -74,6 +74,7 @@ namespace RemoteInput.Client
             if (alphaFactor != 2.0f)
             {
                 alphaFactor = 2;
+                lastUpdate = DateTime.UtcNow;
                 dispatcherTimer.Start();
                 UpdateHighlight();
             }
@@ -109,6 +110,7 @@ namespace RemoteInput.Client
             const int wsExTransparent = 0x20;
 
             IntPtr hwnd = new System.Windows.Interop.WindowInteropHelper(this).Handle;
+            Handle = hwnd;
 
             int styles = NativeMethods.GetWindowLong(hwnd, gwlExStyle);
             _ = NativeMethods.SetWindowLong(hwnd, gwlExStyle, styles | wsExTransparent);
@@ -156,9 +158,9 @@ namespace RemoteInput.Client
 
         private void LoadBitmap()
         {
-            // The asset path is resolved against the current directory. The configured scale
-            // multiplies both sides, so 0.5 on a 128-pixel image gives 64.
-            using (var baseBitmap = new Bitmap(Path.Combine(Environment.CurrentDirectory, "Assets\\Images\\CursorHighlight.png")))
+            // The asset path is resolved against the application's base directory. The configured
+            // scale multiplies both sides, so 0.5 on a 128-pixel image gives 64.
+            using (var baseBitmap = new Bitmap(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets\\Images\\CursorHighlight.png")))
             using (Bitmap scaled = baseBitmap.ResizeBitmap((int)(baseBitmap.Width * Config.Default.Ui.MouseHighlightScale), (int)(baseBitmap.Height * Config.Default.Ui.MouseHighlightScale)))
             {
                 // A colour string that does not parse falls back to opaque white.

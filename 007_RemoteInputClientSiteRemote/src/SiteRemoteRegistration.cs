@@ -13,14 +13,14 @@ namespace RemoteInput.Client.SiteRemote
         {
             siteRemoteServerUrl = null;
 
-            var directory = useLegacySiteRemote ? @".\SiteRemoteLegacy\RemoteInput.Client.SiteRemote.Legacy.dll" : @".\SiteRemoteOnline\RemoteInput.Client.SiteRemote.Online.dll";
+            var directory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, useLegacySiteRemote ? @".\SiteRemoteLegacy\RemoteInput.Client.SiteRemote.Legacy.dll" : @".\SiteRemoteOnline\RemoteInput.Client.SiteRemote.Online.dll");
 
             // The checker is cached on first use, so later calls ignore useLegacySiteRemote and
             // keep the plug-in loaded first.
             if (checker == null)
             {
-                // The path is relative, so Path.GetFullPath resolves it against the process's
-                // current directory, not the executable's folder.
+                // The path is anchored at the application's base directory, so it does not
+                // depend on the process's current directory.
                 Assembly siteRemoteAssembly = Assembly.LoadFile(Path.GetFullPath(directory));
 
                 if (siteRemoteAssembly == null)

@@ -400,6 +400,8 @@ namespace Dralevio.Common.FileSystem {
         /// <param name="ak_Reader">the reader that contains the object</param>
         public void ReadXml(XmlReader ak_Reader) {
             IFileInfoExt.ReadXml(this, ak_Reader);
+            ak_Reader.MoveToElement();
+            ak_Reader.Skip();
         }
         /// <summary>
         /// The XML serializer

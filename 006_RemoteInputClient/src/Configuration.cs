@@ -1,4 +1,5 @@
 using Newtonsoft.Json.Linq;
+using System;
 using System.IO;
 
 namespace RemoteInput.Client
@@ -33,11 +34,11 @@ namespace RemoteInput.Client
         }
 
         /// <summary>
-        /// The default path is relative, so it is resolved against the current directory.
+        /// A relative path is resolved against the application's base directory.
         /// </summary>
         public static Config Load(string path = "./Config.json")
         {
-            return JObject.Parse(File.ReadAllText(path)).ToObject<Config>();
+            return JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path))).ToObject<Config>();
         }
     }
 

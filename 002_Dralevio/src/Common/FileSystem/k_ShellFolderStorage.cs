@@ -193,10 +193,10 @@ namespace Dralevio.Common.FileSystem
           ShellDetails str;
           if (mk_ShellFolder2.GetDetailsOf(mr_FileItemPtr, mapping.mui_Column, out str) == 0)
           {
-            // The text is copied into a 260-character buffer. StrRetToBuf frees a STRRET_WSTR
+            // The text is copied into a MAX_PATH-character buffer. StrRetToBuf frees a STRRET_WSTR
             // string itself.
-            StringBuilder sb = new StringBuilder(260);
-            Shell32Lib.StrRetToBuf(ref str.str, mr_FileItemPtr, sb, 260);
+            StringBuilder sb = new StringBuilder(Kernel32Lib.MAX_PATH);
+            Shell32Lib.StrRetToBuf(ref str.str, mr_FileItemPtr, sb, Kernel32Lib.MAX_PATH);
             val = sb.ToString();
           }
 

@@ -34,9 +34,9 @@ namespace Dralevio.Common.Threading
                 }
                 catch (Win32Exception e)
                 {
-                    // 183 is the Win32 code for an object that already exists; any other failure
-                    // is rethrown.
-                    if (e.NativeErrorCode != 183)	// ERROR_ALREADY_EXISTS
+                    // Only an object that already exists moves on to the next name; any other
+                    // failure is rethrown.
+                    if (e.NativeErrorCode != Kernel32Lib.ERROR_ALREADY_EXISTS)
                         throw e;
                     i++;
                     continue;

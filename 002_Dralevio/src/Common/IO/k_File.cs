@@ -324,8 +324,7 @@ namespace Dralevio.Common.IO
 			// INVALID_HANDLE_VALUE (-1).
 			if (lh_Reparse.ToInt32() <= 0)
 				throw new Win32Exception();
-			var lk_Result = new SafeFileHandle(lh_Reparse, true);
-			return lk_Result;
+			return new SafeFileHandle(lh_Reparse, true);
 		}
 
 		/// <summary>

@@ -91,23 +91,29 @@ namespace Dralevio.Longinus.Common.Applications
 
 		private static string MakeNameSpaces(string value, string prefix)
 		{
-			// With prefix "n", "/a/b[@x='1']" becomes "/n:a/n:b[@x='1']". Attribute steps and the
-			// very first step are never prefixed.
+			// With prefix "n", "/a/b[@x='1']" becomes "/n:a/n:b[@x='1']".
 			if(prefix.Length == 0) return value;
 			prefix = prefix + ":";
 			var sb = new StringBuilder(value.Length * 3 / 2);
 			var indexOfStart = 0;
 			int indexOfFound;
 			while((indexOfFound = value.IndexOfAny(new[] { '/', '[' }, indexOfStart)) != -1) {
-				if(indexOfStart != 0 && value[indexOfStart] != '@' && value[indexOfStart] != '/' && !char.IsDigit(value[indexOfStart])) sb.Append(prefix);
+				if(TakesPrefix(value, indexOfStart)) sb.Append(prefix);
 				sb.Append(value, indexOfStart, indexOfFound - indexOfStart+1);
 				indexOfStart = indexOfFound + 1;
 			}
 			if(indexOfStart != value.Length) {
-				if(indexOfStart != 0 && value[indexOfStart] != '@' && value[indexOfStart] != '/' && !char.IsDigit(value[indexOfStart])) sb.Append(prefix);
+				if(TakesPrefix(value, indexOfStart)) sb.Append(prefix);
 				sb.Append(value, indexOfStart, value.Length - indexOfStart);
 			}
 			return sb.ToString();
+		}
+
+		// The very first step, attribute steps, the empty step of "//" and index predicates are
+		// never prefixed.
+		private static bool TakesPrefix(string value, int index)
+		{
+			return index != 0 && value[index] != '@' && value[index] != '/' && !char.IsDigit(value[index]);
 		}
 
 		private static XmlNode GetValueChildNode(XmlNode outputNode)

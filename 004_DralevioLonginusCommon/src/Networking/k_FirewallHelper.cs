@@ -30,8 +30,8 @@ namespace Dralevio.Longinus.Common.Networking
         public static readonly string ApplicationImageFileName;
 
         /// <summary>
-        /// Falls back to the main module of the current process because the entry assembly is null when hosted from
-        /// unmanaged code.
+        /// Falls back to the main module of the current process because the entry assembly is null
+        /// when hosted from unmanaged code.
         /// </summary>
         static k_FirewallHelper()
         {

@@ -23,7 +23,7 @@ namespace Dralevio.Longinus.Common.ContentManagement
 			String infoDdl = @"IF NOT EXISTS (SELECT * FROM dbo.sysobjects WHERE name = 'tblContentInfo')
 	CREATE TABLE dbo.tblContentInfo (Idx INTEGER IDENTITY PRIMARY KEY, 
 		Ri NVARCHAR(260) NOT NULL, 
-		Size INTEGER NOT NULL, 
+		Size BIGINT NOT NULL, 
 		ChecksumType INTEGER, 
 		Checksum VARBINARY(128), 
 		BlockSize INTEGER, 
@@ -115,8 +115,6 @@ WHERE (ci.Ri = @Ri)";
 
 			DbCommand lk_Command = this.CreateCommand(lsc_Query);
 			lk_Command.Parameters.Add(this.CreateParameter("@Ri", DbType.String, ak_ContentInfo.Ri));
-			// This is sent as Int64 while the Size column is INTEGER, so sizes above
-			// Int32.MaxValue will not fit the column.
 			lk_Command.Parameters.Add(this.CreateParameter("@Size", DbType.Int64, ak_ContentInfo.Size));
 			lk_Command.Parameters.Add(this.CreateParameter("@ChecksumType", DbType.Int32, (int)ak_ContentInfo.ChecksumType));
 			lk_Command.Parameters.Add(this.CreateParameter("@Checksum", DbType.Binary, ak_ContentInfo.Checksum));

@@ -35,7 +35,7 @@ namespace Dralevio.Longinus.Common.ContentManagement
 				"IF NOT EXISTS (SELECT * FROM dbo.sysobjects WHERE name = 'tblContentInfo')\r\n" +
 				"\tCREATE TABLE dbo.tblContentInfo (Idx INTEGER IDENTITY PRIMARY KEY, \r\n" +
 				"\t\tRi NVARCHAR(260) NOT NULL, \r\n" +
-				"\t\tSize INTEGER NOT NULL, \r\n" +
+				"\t\tSize BIGINT NOT NULL, \r\n" +
 				"\t\tChecksumType INTEGER, \r\n" +
 				"\t\tChecksum VARBINARY(128), \r\n" +
 				"\t\tBlockSize INTEGER, \r\n" +

@@ -276,6 +276,8 @@ namespace Dralevio.Common.Net
             {
                 // ignore close exceptions
             }
+
+            state.Dispose();
         }
     }
 }

@@ -86,6 +86,10 @@ namespace Tests
             Assert.Equal(k_LocalFileSystem.NonExistingAttributes, lk_Fs.GetAttributes(P("c")));
             Assert.True(lk_Fs.TryDeleteDirectoryRecursively(P("m"), null, null, null, null));
             Assert.False(lk_Fs.Exists(P("m")));
+            // A hidden file is left out even when it has another attribute too.
+            File.WriteAllText(P(".h"), "");
+            lk_Fs.SetAttributes(P(".h"), FileAttributes.ReadOnly);
+            Assert.Equal(new[] { "a.txt", "b.txt" }, lk_Fs.GetChildren(ms_Root, lk_Props, false, false, true, false).Select(f => f.Name).OrderBy(n => n));
         }
 
         [Fact]

@@ -97,7 +97,7 @@ namespace Dralevio.Common.FileSystem
 			}
 		}
 
-		private IEnumerable<k_FileInfo> _SearchChildren(string as_ParentPath, IFileItem ak_ParentPhysItem, r_FilePropertiesEx ar_FileProperties, bool ab_Recursively, string as_NameFilter, FileAttributes ae_AttributeFilter, Predicate<k_FileInfo> ak_CustomFilter)
+		private IEnumerable<k_FileInfo> _SearchChildren(string as_ParentPath, IFileItem ak_ParentPhysItem, r_FilePropertiesEx ar_FileProperties, bool ab_Recursively, string as_NameFilter, FileAttributes ae_AttributeFilter, FileAttributes ae_ExcludedAttributes, Predicate<k_FileInfo> ak_CustomFilter)
 		{
 			FileAttributes	le_DirectoryFileFlags	= ae_AttributeFilter & AllDirectoriesAndFilesMask;
 			FileAttributes	le_AdditionalFlags		= ae_AttributeFilter & AttributesOnlyMask;
@@ -111,11 +111,11 @@ namespace Dralevio.Common.FileSystem
 				else if(( le_Attributes & AttributesOnlyMask ) == 0)
 					le_Attributes |= FileAttributes.Normal;
 
-				// A child passes only if it has at least one of the requested plain attributes and
-				// all its selector bits are already in the filter. A file tagged FilesOnlyMask
-				// fails a directories-only filter, and a plain directory fails a files-only
-				// filter.
-				if(( le_Attributes & le_AdditionalFlags ) != 0 && ( ( (int) le_Attributes & (int) AllDirectoriesAndFilesMask | (int) le_DirectoryFileFlags ) == (int) le_DirectoryFileFlags ))
+				// A child passes only if it has at least one of the requested plain attributes, none
+				// of the excluded ones, and all its selector bits are already in the filter. A file
+				// tagged FilesOnlyMask fails a directories-only filter, and a plain directory fails a
+				// files-only filter.
+				if(( le_Attributes & le_AdditionalFlags ) != 0 && ( le_Attributes & ae_ExcludedAttributes ) == 0 && ( ( (int) le_Attributes & (int) AllDirectoriesAndFilesMask | (int) le_DirectoryFileFlags ) == (int) le_DirectoryFileFlags ))
 				{
 					k_FileInfo ls_NewChild = new k_FileInfo();
 					if(ar_FileProperties.ContainsMask(e_FilePropertyMask.DirectoryName)) ls_NewChild.DirectoryName = as_ParentPath;
@@ -142,7 +142,7 @@ namespace Dralevio.Common.FileSystem
 					// The logical path is built with the separator while the physical item is
 					// handed down directly, so mapped and physical paths stay aligned at each
 					// level.
-					foreach(k_FileInfo lk_RecChild in _SearchChildren(as_ParentPath + Path.DirectorySeparatorChar + lk_ChildPhysItem.Name, lk_ChildPhysItem, ar_FileProperties, ab_Recursively, as_NameFilter, ae_AttributeFilter, ak_CustomFilter))
+					foreach(k_FileInfo lk_RecChild in _SearchChildren(as_ParentPath + Path.DirectorySeparatorChar + lk_ChildPhysItem.Name, lk_ChildPhysItem, ar_FileProperties, ab_Recursively, as_NameFilter, ae_AttributeFilter, ae_ExcludedAttributes, ak_CustomFilter))
 						yield return lk_RecChild; 
 				}
 			}
@@ -604,19 +604,18 @@ namespace Dralevio.Common.FileSystem
 
 		public IEnumerable<k_FileInfo> GetChildren(string as_ParentPath, IEnumerable<e_FileProperty> ak_Properties, bool ab_Recursively, bool ab_Directories, bool ab_Files, bool ab_IncludeHidden)
 		{
-			// Starting from AttributesOnlyMask accepts any attribute, and Hidden and System are
-			// then cleared when they are not wanted. A directory or file that is only hidden then
-			// fails the any-attribute test.
+			// Starting from AttributesOnlyMask accepts any attribute; when they are not wanted,
+			// Hidden and System are excluded, so a hidden file that also has other attributes is
+			// left out too.
 			FileAttributes	le_AttributeFilter = AttributesOnlyMask;
-			if(!ab_IncludeHidden)
-				le_AttributeFilter &= ~( FileAttributes.Hidden | FileAttributes.System );
+			FileAttributes	le_ExcludedAttributes = ab_IncludeHidden ? 0 : FileAttributes.Hidden | FileAttributes.System;
 			if(ab_Directories)
 				le_AttributeFilter |= FileAttributes.Directory;
 			if(ab_Files)
 				le_AttributeFilter |= FilesOnlyMask;
 
 			as_ParentPath = IFileInfoExt.RemoveTrailingSeparator(this, as_ParentPath);
-			return _SearchChildren(as_ParentPath, mk_Provider.GetDirectory(GetPhysicalPath(as_ParentPath)), r_FilePropertiesEx.Convert(ak_Properties), ab_Recursively, "*", le_AttributeFilter, null);
+			return _SearchChildren(as_ParentPath, mk_Provider.GetDirectory(GetPhysicalPath(as_ParentPath)), r_FilePropertiesEx.Convert(ak_Properties), ab_Recursively, "*", le_AttributeFilter, le_ExcludedAttributes, null);
 		}
 
 		public IEnumerable<k_FileInfo> SearchChildren(string as_ParentPath, IEnumerable<e_FileProperty> ak_Properties, bool ab_Recursively, string as_NameFilter, FileAttributes ae_AttributeFilter, Predicate<k_FileInfo> ak_CustomFilter)
@@ -645,7 +644,7 @@ namespace Dralevio.Common.FileSystem
 				ae_AttributeFilter |= AttributesOnlyMask;
 
 			as_ParentPath = IFileInfoExt.RemoveTrailingSeparator(this, as_ParentPath);
-			return _SearchChildren(as_ParentPath, mk_Provider.GetDirectory(GetPhysicalPath(as_ParentPath)), r_FilePropertiesEx.Convert(ak_Properties), ab_Recursively, as_NameFilter, ae_AttributeFilter, lk_Filter);
+			return _SearchChildren(as_ParentPath, mk_Provider.GetDirectory(GetPhysicalPath(as_ParentPath)), r_FilePropertiesEx.Convert(ak_Properties), ab_Recursively, as_NameFilter, ae_AttributeFilter, 0, lk_Filter);
 		}
 		#endregion
 

@@ -48,6 +48,12 @@ namespace Tests
             var lk_Back = (k_FileInfo)lk_Serializer.Deserialize(new StringReader(lk_Writer.ToString()));
             Assert.Equal(lk_Full, lk_Back);
             Assert.Throws<FileNotFoundException>(() => k_FileInfo.GetFromSystem(P("missing")));
+
+            // A bare name is found in the current directory.
+            string ls_Name = "fs" + Guid.NewGuid().ToString("N") + ".txt";
+            File.WriteAllText(ls_Name, "");
+            try { Assert.True(k_LocalFileSystem.Default.Exists(k_LocalFileSystem.Default.Get(ls_Name))); }
+            finally { File.Delete(ls_Name); }
         }
 
         [Fact]

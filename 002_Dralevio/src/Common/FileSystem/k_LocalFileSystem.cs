@@ -392,7 +392,9 @@ namespace Dralevio.Common.FileSystem
 				return;
 			}
 
-			as_DirectoryName	= string.Empty;
+			// A bare name lies in the current directory; an empty directory name would stand for
+			// the root.
+			as_DirectoryName	= ".";
 			as_Name				= as_Path;
 		}
 

@@ -47,6 +47,7 @@ namespace Tests
             Assert.Equal("c", k_Path.GetRelativePath("a\\b", "a\\b\\c"));
             Assert.Equal("", k_Path.GetRelativePath("a\\b", "a\\b"));
             Assert.Null(k_Path.GetRelativePath("x", "a\\b"));
+            Assert.Null(k_Path.GetRelativePath("a\\b", "a\\bc"));
             string ls_Parent, ls_Name;
             k_Path.SplitWS("a\\b", out ls_Parent, out ls_Name);
             Assert.Equal("a\\", ls_Parent);

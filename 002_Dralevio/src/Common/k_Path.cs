@@ -104,9 +104,9 @@ namespace Dralevio.Common
       }
 
       /// <summary>
-      /// The comparison is ordinal and prefix-based, so base "a\\b" also matches "a\\bc" and yields
-      /// "c". The method returns null when the path does not start with the base. An empty base
-      /// path throws IndexOutOfRangeException.
+      /// The comparison is ordinal. The method returns null when the path does not lie under the
+      /// base, as "a\\bc" does not lie under "a\\b". An empty base path throws
+      /// IndexOutOfRangeException.
       /// </summary>
       public static String GetRelativePath(Char ac_SeparatorChar, String as_BasePath, String as_Path)
       {
@@ -117,6 +117,8 @@ namespace Dralevio.Common
          // gives "c". If the path equals the base, the result is an empty string.
          if (as_Path.Length == as_BasePath.Length)
             return String.Empty;
+         if (as_BasePath[as_BasePath.Length - 1] != ac_SeparatorChar && as_Path[as_BasePath.Length] != ac_SeparatorChar)
+            return null;
          return as_Path.Substring(as_BasePath[as_BasePath.Length - 1] == ac_SeparatorChar ? as_BasePath.Length : as_BasePath.Length + 1);
       }
 

@@ -164,7 +164,7 @@ namespace Dralevio.Common.FileSystem
         System.Collections.Generic.IEnumerator<STATPROPSETSTG> lk_PropertySets = PropertySets;
         while (lk_PropertySets.MoveNext())
         {
-          yield return lk_PropertySets.Current.ClsID;
+          yield return lk_PropertySets.Current.FmtID;
         }
       }
     }

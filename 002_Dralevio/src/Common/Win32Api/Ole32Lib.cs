@@ -1123,20 +1123,19 @@ namespace Dralevio.Common.Win32Api
          IEnumSTATPROPSTG Enum();
 
          /// <summary>
-         /// The creation time is passed by reference, while the access and modification times are
-         /// passed by value as LPStruct pointers. The parameter order follows the native vtable:
-         /// creation, access, modification.
+         /// The three times are passed by reference, as the native pointers. The parameter order
+         /// follows the native vtable: creation, access, modification.
          /// </summary>
          void SetTimes
          (
-            [In, MarshalAs(UnmanagedType.LPStruct)]
+            [In]
             ref System.Runtime.InteropServices.ComTypes.FILETIME pctime,
 
-            [In, MarshalAs(UnmanagedType.LPStruct)]
-            System.Runtime.InteropServices.ComTypes.FILETIME patime,
+            [In]
+            ref System.Runtime.InteropServices.ComTypes.FILETIME patime,
 
-            [In, MarshalAs(UnmanagedType.LPStruct)]
-            System.Runtime.InteropServices.ComTypes.FILETIME pmtime
+            [In]
+            ref System.Runtime.InteropServices.ComTypes.FILETIME pmtime
          );
 
          void SetClass

@@ -102,9 +102,9 @@ namespace Dralevio.Common.Threading
         /// <returns></returns>
         public static implicit operator long(k_InterlockedLong ak_Value)
         {
-            // Plain 64-bit read, not atomic on 32-bit processes; Interlocked.Read would be the
-            // atomic form. Throws for a null reference.
-            return ak_Value.ml_Value;
+            // Interlocked.Read keeps the 64-bit read atomic on 32-bit processes. Throws for a null
+            // reference.
+            return Interlocked.Read(ref ak_Value.ml_Value);
         }
 
         /// <summary>
@@ -182,9 +182,9 @@ namespace Dralevio.Common.Threading
         {
             get
             {
-                // This plain read of a 64-bit field is not guaranteed atomic on a 32-bit process,
-                // whereas the setter's Exchange is.
-                return ml_Value;
+                // Interlocked.Read keeps the 64-bit read atomic on a 32-bit process, as the
+                // setter's Exchange keeps the write.
+                return Interlocked.Read(ref ml_Value);
             }
             set
             {

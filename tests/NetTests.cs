@@ -48,12 +48,12 @@ namespace Tests
         {
             var lk_Disconnected = new ManualResetEvent(false);
             TcpListenerEx lk_Server = StartEchoServer(lk_Disconnected);
-            Socket lk_Peer = null;
-            lk_Server.ClientDisconnecting += (state, error) => lk_Peer = state.Socket;
+            SocketOpInfo lk_Peer = null;
+            lk_Server.ClientDisconnecting += (state, error) => lk_Peer = state;
             Assert.Equal("hello", Exchange(((IPEndPoint)lk_Server.LocalEndpoint).Port, "hello"));
             Assert.True(lk_Disconnected.WaitOne(5000));
             // The server closes its socket of a connection that the client has ended.
-            Assert.True(SpinWait.SpinUntil(() => { try { return lk_Peer != null && lk_Peer.Available < 0; } catch (ObjectDisposedException) { return true; } }, 5000));
+            Assert.True(SpinWait.SpinUntil(() => lk_Peer != null && lk_Peer.Socket == null, 5000));
 
             // Stop ends the pending accept on a pool thread, where an exception would end the process.
             lk_Server.Stop();

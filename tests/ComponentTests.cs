@@ -18,6 +18,12 @@ namespace Tests
         public int Port { get; set; }
     }
 
+    // The event broker starts asynchronous handlers on the thread pool, which tests running
+    // alongside can keep busy for seconds under Mono; these tests run on their own.
+    [CollectionDefinition("Thread pool", DisableParallelization = true)]
+    public class ThreadPoolCollection { }
+
+    [Collection("Thread pool")]
     public class ComponentTests : IDisposable
     {
         private const string ms_Ns = "http://schemas.dralevio.com/Pcf/LoaderConfig/2006";
